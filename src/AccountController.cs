@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Web.Http;
+
+namespace MyAccount
+{
+		public class AccountController : ApiController
+		{
+				// GET: api/<controller>
+				public IEnumerable<string> Get()
+				{
+						return new string[] { "value1", "value2" };
+				}
+
+				// GET api/<controller>/5
+				public string Get(int id)
+				{
+						return "value";
+				}
+
+				// POST api/<controller>
+				public void Post([FromBody]string value)
+				{
+				}
+
+				// PUT api/<controller>/5
+				public void Put(int id, [FromBody]string value)
+				{
+				}
+
+				// DELETE api/<controller>/5
+				public void Delete(int id)
+				{
+				}
+		}
+}

@@ -1,0 +1,28 @@
+using VellevanX.Core.Objects;
+using System.Web;
+using System.Web.Http;
+
+namespace MyAccount
+{
+		public class AuthenticatedController : ApiController
+		{
+				private AccountToken mAccountToken;
+
+				public AuthenticatedController() : base()
+				{
+						mAccountToken = GetToken();
+				}
+
+				private AccountToken GetToken()
+				{
+						string token = HttpContext.Current.Request["tokenData"] ?? HttpContext.Current.Request["token"];
+						if (token != null)
+						{
+								return VellevanX.Core.Objects.Account.GetDecryptedToken(token);
+						}
+						return null;
+				}
+
+				public string AccountID { get { return mAccountToken.token.accountID; } }
+		}
+}
