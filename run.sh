@@ -3,6 +3,7 @@
 set -e
 . "$(dirname "$0")/tools/services.sh"
 site_build
-trap 'site_stop; exit 0' INT TERM
-site_start
+trap site_stop EXIT
+trap 'exit 0' INT TERM
+site_start mariadb
 wait

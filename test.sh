@@ -3,5 +3,6 @@
 . "$(dirname "$0")/tools/services.sh"
 site_build || exit 1
 trap site_stop EXIT
-site_start || exit 1
+rm -rf "$RUN/mariadb-test" "$RUN/eventlog"
+site_start mariadb-test || exit 1
 dotnet test "$ROOT/tests/MyAccount.Tests.csproj" -nologo

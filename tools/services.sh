@@ -4,10 +4,44 @@ ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 RUN="$ROOT/.run"
 
 site_build() {
+    dotnet build "$ROOT/stubs/SqlServerStandIn/SqlServerStandIn.csproj" -nologo -v q &&
     dotnet build "$ROOT/src/MyAccount.csproj" -nologo -v q
 }
 
+# MariaDB with its own data folder ($1, under .run/; made and loaded from db/ when new) and a socket in .run/,
+# then the SQL Server stand-in on 127.0.0.1:1433 in front of it.
+db_start() {
+    local data="$RUN/$1"
+    mkdir -p "$RUN"
+    if [ ! -d "$data" ]; then
+        mariadb-install-db --no-defaults --datadir="$data" --user=root --auth-root-authentication-method=socket \
+            --skip-test-db > "$RUN/mariadb-install.log" 2>&1 || { rm -rf "$data"; return 1; }
+        local fresh=1
+    fi
+    mariadbd --no-defaults --datadir="$data" --socket="$RUN/mariadb.sock" --skip-networking --user=root \
+        --log-error="$RUN/mariadb.log" --pid-file="$RUN/mariadbd.pid" &
+    echo $! > "$RUN/mariadb.pid"
+    for _ in $(seq 1 60); do
+        mariadb -S "$RUN/mariadb.sock" -e "SELECT 1" > /dev/null 2>&1 && break
+        sleep 1
+    done
+    if [ -n "${fresh:-}" ]; then
+        cat "$ROOT"/db/*.sql | mariadb -S "$RUN/mariadb.sock" || { site_stop; rm -rf "$data"; return 1; }
+    fi
+    dotnet "$ROOT/stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll" "$RUN/mariadb.sock" VellevanX 1433 \
+        > "$RUN/sqlserver-standin.log" 2>&1 &
+    echo $! > "$RUN/sqlserver-standin.pid"
+    for _ in $(seq 1 30); do
+        (echo > /dev/tcp/127.0.0.1/1433) 2> /dev/null && return 0
+        sleep 1
+    done
+    echo "The SQL Server stand-in did not start; see $RUN/" >&2
+    return 1
+}
+
+# $1: the data folder of the database under .run/.
 site_start() {
+    db_start "$1" || return 1
     mkdir -p "$RUN/eventlog" "$RUN/nginx-tmp"
     export MONO_EVENTLOG_TYPE="local:$RUN/eventlog"
     fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9000 \
@@ -28,7 +62,7 @@ site_start() {
 }
 
 site_stop() {
-    for name in nginx fastcgi; do
+    for name in nginx fastcgi sqlserver-standin mariadb; do
         if [ -f "$RUN/$name.pid" ]; then
             kill "$(cat "$RUN/$name.pid")" 2>/dev/null
             rm -f "$RUN/$name.pid"

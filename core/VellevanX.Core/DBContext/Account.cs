@@ -1,0 +1,24 @@
+using System;
+using System.Data.Linq.Mapping;
+
+namespace VellevanX.Core.DBContext
+{
+    [Table(Name = "Account")]
+    public class Account
+    {
+        [Column(IsPrimaryKey = true)] public string id { get; set; }
+        [Column] public string emailAddress { get; set; }
+        [Column] public string firstName { get; set; }
+        [Column] public string lastName { get; set; }
+        [Column] public bool emailSignup { get; set; }
+        [Column] public byte? genderID { get; set; }
+        [Column] public DateTime? birthday { get; set; }
+        [Column] public bool? doesLikeBook { get; set; }
+        [Column] public bool? doesLikeCard { get; set; }
+        [Column] public bool? doesLikeCalendar { get; set; }
+        [Column] public bool? doesLikePanel { get; set; }
+        [Column] public bool? doesLikePrint { get; set; }
+        [Column] public bool? doesLikePoster { get; set; }
+        [Column] public bool? doesLikeCanvas { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Configuration;
+using System.Data.Linq;
+
+namespace VellevanX.Core.DBContext
+{
+    /// <summary>LINQ to SQL over the VellevanX database (the web.config connection string "VellevanX").</summary>
+    public class VellevanXDataContext : DataContext
+    {
+        public VellevanXDataContext(string connectionString) : base(connectionString)
+        {
+        }
+
+        public static VellevanXDataContext GetInstance()
+        {
+            return new VellevanXDataContext(ConfigurationManager.ConnectionStrings["VellevanX"].ConnectionString);
+        }
+
+        public Table<Account> Accounts { get { return GetTable<Account>(); } }
+    }
+}

@@ -1,0 +1,107 @@
+-- The site's database (MariaDB; the SQL Server stand-in in stubs/ serves it to SqlClient as "VellevanX").
+CREATE DATABASE VellevanX CHARACTER SET utf8mb4;
+USE VellevanX;
+
+-- LINQ to SQL model (VellevanX.Core.DBContext)
+CREATE TABLE Account (
+    id CHAR(36) NOT NULL PRIMARY KEY,
+    emailAddress VARCHAR(255) NOT NULL UNIQUE,
+    firstName VARCHAR(100) NULL,
+    lastName VARCHAR(100) NULL,
+    emailSignup BOOLEAN NOT NULL DEFAULT 0,
+    genderID TINYINT UNSIGNED NULL,
+    birthday DATETIME NULL,
+    doesLikeBook BOOLEAN NULL,
+    doesLikeCard BOOLEAN NULL,
+    doesLikeCalendar BOOLEAN NULL,
+    doesLikePanel BOOLEAN NULL,
+    doesLikePrint BOOLEAN NULL,
+    doesLikePoster BOOLEAN NULL,
+    doesLikeCanvas BOOLEAN NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE Child (
+    parentAccountID CHAR(36) NOT NULL,
+    childIndex TINYINT UNSIGNED NOT NULL,
+    birthday DATETIME NOT NULL,
+    PRIMARY KEY (parentAccountID, childIndex)
+);
+
+CREATE TABLE UserProjectCollaborationRequest (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    teamUserID CHAR(36) NOT NULL,
+    firstName VARCHAR(100) NULL,
+    lastName VARCHAR(100) NULL
+);
+
+CREATE TABLE AccountAddress (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    title VARCHAR(20) NULL,
+    firstName VARCHAR(100) NULL,
+    lastName VARCHAR(100) NULL,
+    address VARCHAR(255) NULL,
+    address2 VARCHAR(255) NULL,
+    city VARCHAR(100) NULL,
+    state VARCHAR(100) NULL,
+    zipCode VARCHAR(20) NULL,
+    countryISOCode CHAR(2) NULL,
+    phone VARCHAR(30) NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE AccountDefaultShippingAddress (
+    accountID CHAR(36) NOT NULL PRIMARY KEY,
+    accountAddressID INT NOT NULL UNIQUE
+);
+
+CREATE TABLE BillingAddress (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    title VARCHAR(20) NULL,
+    firstName VARCHAR(100) NULL,
+    lastName VARCHAR(100) NULL,
+    address VARCHAR(255) NULL,
+    address2 VARCHAR(255) NULL,
+    city VARCHAR(100) NULL,
+    state VARCHAR(100) NULL,
+    zipCode VARCHAR(20) NULL,
+    countryISOCode CHAR(2) NULL,
+    phone VARCHAR(30) NULL,
+    creditCardNumber VARCHAR(255) NULL,
+    creditCardLabel VARCHAR(30) NULL,
+    expiresMonth SMALLINT NULL,
+    expiresYear SMALLINT NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE AccountDefaultBillingAddress (
+    accountID CHAR(36) NOT NULL PRIMARY KEY,
+    accountAddressID INT NOT NULL
+);
+
+-- Brand e-mail info (LandaLin/VellevanX BrandEmailInfo)
+CREATE TABLE Brand (
+    id INT NOT NULL PRIMARY KEY,
+    companyName VARCHAR(100) NOT NULL,
+    addressLine1 VARCHAR(255) NULL,
+    addressLine2 VARCHAR(255) NULL,
+    phone VARCHAR(30) NULL,
+    orderStatusURL VARCHAR(255) NULL,
+    supportURL VARCHAR(255) NULL,
+    logoPath VARCHAR(255) NULL,
+    webURL VARCHAR(255) NULL,
+    fromEmail VARCHAR(255) NULL,
+    bccEmail VARCHAR(255) NULL,
+    selleRoCompanyName VARCHAR(100) NULL,
+    selleRoLogoPath VARCHAR(255) NULL,
+    selleRoWebURL VARCHAR(255) NULL,
+    selleRoSupportURL VARCHAR(255) NULL
+);
+
+-- Gift-card and voucher code prefixes and what each may buy
+CREATE TABLE GiftCardPrefix (
+    prefix CHAR(3) NOT NULL PRIMARY KEY,
+    validProducts VARCHAR(500) NOT NULL
+);

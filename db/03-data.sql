@@ -1,0 +1,14 @@
+-- Reference data.
+USE VellevanX;
+
+INSERT INTO Brand (id, companyName, addressLine1, addressLine2, phone, orderStatusURL, supportURL, logoPath, webURL,
+    fromEmail, bccEmail, selleRoCompanyName, selleRoLogoPath, selleRoWebURL, selleRoSupportURL)
+VALUES (1, 'Vellevan', '100 Main Street', 'Springfield, OR 97477', '1-800-555-0100',
+    'http://127.0.0.1:8080/ViewOrderHistory.aspx', 'http://127.0.0.1:8080/support/', '/Images/vellevan_logo.png',
+    'http://127.0.0.1:8080', 'service@vellevan.example', 'orders@vellevan.example',
+    'SelleRo', '/Images/SelleRo_Logo.png', 'http://127.0.0.1:8080', 'http://127.0.0.1:8080/support/');
+
+INSERT INTO GiftCardPrefix (prefix, validProducts) VALUES
+    ('GRP', 'Photo books, calendars and greeting cards'),
+    ('LVS', 'Photo books'),
+    ('WAG', 'Canvas prints and posters');
