@@ -51,7 +51,7 @@ site_start() {
     nginx -c "$RUN/nginx.conf" -p "$RUN" > "$RUN/nginx.out" 2>&1 &
     echo $! > "$RUN/nginx.pid"
     for _ in $(seq 1 120); do
-        if curl -s -o /dev/null -m 60 http://127.0.0.1:8080/ForgotPassword.aspx; then
+        if curl -sf -o /dev/null -m 60 http://127.0.0.1:8080/ForgotPassword.aspx; then
             echo "Site at http://127.0.0.1:8080/"
             return 0
         fi
