@@ -17,6 +17,21 @@ public class AccountToken
 
     public TokenData token { get; set; }
 
+    /// <summary>The token as an encrypted string: a random IV and the AES-encrypted "accountID|installationID|ticks", in base64.</summary>
+    public static string Encrypt(TokenData data, string key)
+    {
+        using (Aes aes = CreateAes(key))
+        {
+            aes.GenerateIV();
+            byte[] plain = Encoding.UTF8.GetBytes(data.accountID + "|" + data.installationID + "|" + data.creationTimestamp.Ticks);
+            byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
+            byte[] result = new byte[16 + cipher.Length];
+            aes.IV.CopyTo(result, 0);
+            cipher.CopyTo(result, 16);
+            return Convert.ToBase64String(result);
+        }
+    }
+
     /// <summary>The token in the encrypted string, or null when it doesn't decrypt.</summary>
     public static AccountToken Decrypt(string value, string key)
     {

@@ -6,6 +6,11 @@ USE VellevanX;
 CREATE TABLE Account (
     id CHAR(36) NOT NULL PRIMARY KEY,
     emailAddress VARCHAR(255) NOT NULL UNIQUE,
+    passwordSalt VARCHAR(64) NOT NULL,
+    passwordHash VARCHAR(64) NOT NULL,
+    siteID INT NOT NULL DEFAULT 0,
+    statusID TINYINT UNSIGNED NOT NULL,
+    initialProduct TINYINT UNSIGNED NULL,
     firstName VARCHAR(100) NULL,
     lastName VARCHAR(100) NULL,
     emailSignup BOOLEAN NOT NULL DEFAULT 0,
@@ -79,6 +84,14 @@ CREATE TABLE BillingAddress (
 CREATE TABLE AccountDefaultBillingAddress (
     accountID CHAR(36) NOT NULL PRIMARY KEY,
     accountAddressID INT NOT NULL
+);
+
+-- Coupons recorded for an e-mail address at sign-up
+CREATE TABLE UserCoupon (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    code VARCHAR(50) NOT NULL,
+    emailAddress VARCHAR(255) NOT NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 -- Brand e-mail info (LandaLin/VellevanX BrandEmailInfo)

@@ -13,4 +13,32 @@ BEGIN
     SELECT g.validProducts FROM GiftCardPrefix g WHERE g.prefix = codePrefix;
 END //
 
+-- Accounts: a taken e-mail address registers nothing and counts no row.
+CREATE PROCEDURE AccountRegister(accountID CHAR(36), emailAddress VARCHAR(255), passwordSalt VARCHAR(64),
+    passwordHash VARCHAR(64), siteID INT, statusID TINYINT UNSIGNED, emailSignup BOOLEAN, firstName VARCHAR(100),
+    lastName VARCHAR(100), initialProduct TINYINT UNSIGNED)
+BEGIN
+    INSERT INTO Account (id, emailAddress, passwordSalt, passwordHash, siteID, statusID, emailSignup, firstName, lastName, initialProduct)
+    SELECT accountID, emailAddress, passwordSalt, passwordHash, siteID, statusID, emailSignup, firstName, lastName, initialProduct
+    FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM Account a WHERE a.emailAddress = emailAddress);
+END //
+
+CREATE PROCEDURE AccountGetLogin(emailAddress VARCHAR(255))
+BEGIN
+    SELECT a.id, a.passwordSalt, a.passwordHash FROM Account a WHERE a.emailAddress = emailAddress;
+END //
+
+CREATE PROCEDURE AccountGetByID(accountID CHAR(36))
+BEGIN
+    SELECT a.* FROM Account a WHERE a.id = accountID;
+END //
+
+-- With firstTimeOnly, a code already recorded for the address is not recorded again.
+CREATE PROCEDURE CSI_AddUserCoupon(code VARCHAR(50), emailAddress VARCHAR(255), firstTimeOnly BOOLEAN)
+BEGIN
+    INSERT INTO UserCoupon (code, emailAddress)
+    SELECT code, emailAddress FROM DUAL
+    WHERE NOT (firstTimeOnly AND EXISTS (SELECT 1 FROM UserCoupon u WHERE u.emailAddress = emailAddress AND u.code = code));
+END //
+
 DELIMITER ;

@@ -1,13 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using VellevanX.Core.Helpers;
 using VellevanX.Core.Utility;
 
 namespace VellevanX.Core.Objects
 {
+    /// <summary>A customer's account (table Account) and the sign-in token issued for it.</summary>
     public class Account
     {
+        public Guid ID { get; private set; }
+        public string EmailAddress { get; private set; }
+
         /// <summary>The token in an encrypted token string, or null when it doesn't decrypt.</summary>
         public static AccountToken GetDecryptedToken(string tokenValue)
         {
             return AccountToken.Decrypt(tokenValue, Pilot.Access["TokenEncryptionKey"]);
+        }
+
+        /// <summary>A new encrypted token for the account, signed in now from the installation.</summary>
+        internal static string NewEncryptedToken(string accountID, string installationID)
+        {
+            AccountToken.TokenData data = new AccountToken.TokenData
+            {
+                accountID = accountID,
+                installationID = installationID,
+                creationTimestamp = DateTime.Now
+            };
+            return AccountToken.Encrypt(data, Pilot.Access["TokenEncryptionKey"]);
+        }
+
+        /// <summary>Loads the account (its id with or without dashes); false when there is none.</summary>
+        public bool GetAccountByID(string accountID)
+        {
+            List<SqlParameter> parameters = new List<SqlParameter> { DBHelper.NewParameter("@accountID", new Guid(accountID).ToString()) };
+            DataRow row = new DBHelper("default").GetQueryDataRow("AccountGetByID", parameters);
+            if (row == null)
+                return false;
+            ID = new Guid((string)row["id"]);
+            EmailAddress = (string)row["emailAddress"];
+            return true;
         }
     }
 }

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Security.Cryptography;
+using VellevanX.Core.Helpers;
+
+namespace VellevanX.Core.DataAccessServices
+{
+    /// <summary>Account registration and sign-in. Passwords are kept as salted PBKDF2 hashes.</summary>
+    public class DALAccount
+    {
+        internal const byte AccountEmailUnconfirmed = 1;
+
+        private static readonly DBHelper db = new DBHelper("default");
+
+        /// <summary>
+        /// Registers a new account with the e-mail address and password; false when the address is taken.
+        /// The site passes the unused… parameters as null or empty; they are accepted and not stored.
+        /// </summary>
+        public bool RegisterNewAccount(string emailAddress, string password, Guid unused3, string unused4, int subscribe,
+            object unused6, object unused7, object unused8, object unused9, byte initialProduct,
+            object unused11, object unused12, object unused13, out string accountID)
+        {
+            return Register(emailAddress, password, 0, AccountEmailUnconfirmed, subscribe != 0, null, null, initialProduct, out accountID);
+        }
+
+        internal static bool Register(string emailAddress, string password, int siteID, byte status, bool emailSignup,
+            string firstName, string lastName, byte initialProduct, out string accountID)
+        {
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+                random.GetBytes(salt);
+            string id = Guid.NewGuid().ToString();
+            List<SqlParameter> parameters = new List<SqlParameter>
+            {
+                DBHelper.NewParameter("@accountID", id),
+                DBHelper.NewParameter("@emailAddress", emailAddress),
+                DBHelper.NewParameter("@passwordSalt", Convert.ToBase64String(salt)),
+                DBHelper.NewParameter("@passwordHash", Hash(password, salt)),
+                DBHelper.NewParameter("@siteID", siteID),
+                DBHelper.NewParameter("@statusID", status),
+                DBHelper.NewParameter("@emailSignup", emailSignup),
+                DBHelper.NewParameter("@firstName", firstName, true),
+                DBHelper.NewParameter("@lastName", lastName, true),
+                DBHelper.NewParameter("@initialProduct", initialProduct)
+            };
+            bool registered = db.GetQueryRowCount("AccountRegister", parameters) > 0;
+            accountID = registered ? id : string.Empty;
+            return registered;
+        }
+
+        /// <summary>The id of the account with that e-mail address and password, or null.</summary>
+        internal static string Authenticate(string emailAddress, string password)
+        {
+            List<SqlParameter> parameters = new List<SqlParameter> { DBHelper.NewParameter("@emailAddress", emailAddress) };
+            DataRow row = db.GetQueryDataRow("AccountGetLogin", parameters);
+            if (row == null)
+                return null;
+            string hash = Hash(password, Convert.FromBase64String((string)row["passwordSalt"]));
+            return hash == (string)row["passwordHash"] ? (string)row["id"] : null;
+        }
+
+        internal static string Hash(string password, byte[] salt)
+        {
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password ?? "", salt, 10000, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(pbkdf2.GetBytes(32));
+        }
+    }
+}
