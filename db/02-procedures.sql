@@ -33,6 +33,26 @@ BEGIN
     SELECT a.* FROM Account a WHERE a.id = accountID;
 END //
 
+CREATE PROCEDURE AccountChangePassword(accountID CHAR(36), passwordSalt VARCHAR(64), passwordHash VARCHAR(64))
+BEGIN
+    UPDATE Account a SET a.passwordSalt = passwordSalt, a.passwordHash = passwordHash WHERE a.id = accountID;
+END //
+
+-- The e-mail address and names, by ordinal.
+CREATE PROCEDURE GetEmail(accountID CHAR(36))
+BEGIN
+    SELECT a.emailAddress, a.firstName, a.lastName FROM Account a WHERE a.id = accountID;
+END //
+
+-- An address that another account has changes nothing and counts no row.
+CREATE PROCEDURE AcctMgmt_ChangeEmail(oldAccountID CHAR(36), newEmailAddress VARCHAR(255), firstName VARCHAR(100), lastName VARCHAR(100))
+BEGIN
+    IF NOT EXISTS (SELECT 1 FROM Account o WHERE o.emailAddress = newEmailAddress AND o.id <> oldAccountID) THEN
+        UPDATE Account a SET a.emailAddress = newEmailAddress, a.firstName = firstName, a.lastName = lastName
+        WHERE a.id = oldAccountID;
+    END IF;
+END //
+
 -- With firstTimeOnly, a code already recorded for the address is not recorded again.
 CREATE PROCEDURE CSI_AddUserCoupon(code VARCHAR(50), emailAddress VARCHAR(255), firstTimeOnly BOOLEAN)
 BEGIN

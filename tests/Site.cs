@@ -28,7 +28,10 @@ namespace MyAccount.Tests
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(120) };
         }
 
-        /// <summary>Posts a page's form back as its button would, with the page's hidden fields and the given ones.</summary>
+        /// <summary>
+        /// Posts a page's form back as its button would (none: the fields name the __EVENTTARGET), with the page's
+        /// hidden fields and the given ones.
+        /// </summary>
         public static async Task<HttpResponseMessage> PostBackAsync(HttpClient client, string url, string pageHtml,
             string button, Dictionary<string, string> fields)
         {
@@ -37,7 +40,8 @@ namespace MyAccount.Tests
                 form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
             foreach (var field in fields)
                 form[field.Key] = field.Value;
-            form[button] = "submit";
+            if (button != null)
+                form[button] = "submit";
             return await client.PostAsync(url, new FormUrlEncodedContent(form));
         }
 

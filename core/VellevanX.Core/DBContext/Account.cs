@@ -1,4 +1,5 @@
 using System;
+using System.Data.Linq;
 using System.Data.Linq.Mapping;
 
 namespace VellevanX.Core.DBContext
@@ -20,5 +21,10 @@ namespace VellevanX.Core.DBContext
         [Column] public bool? doesLikePrint { get; set; }
         [Column] public bool? doesLikePoster { get; set; }
         [Column] public bool? doesLikeCanvas { get; set; }
+
+        private EntitySet<Child> childs = new EntitySet<Child>();
+
+        [Association(Storage = "childs", ThisKey = "id", OtherKey = "parentAccountID")]
+        public EntitySet<Child> Childs { get { return childs; } set { childs.Assign(value); } }
     }
 }

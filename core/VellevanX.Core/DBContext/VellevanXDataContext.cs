@@ -16,5 +16,7 @@ namespace VellevanX.Core.DBContext
         }
 
         public Table<Account> Accounts { get { return GetTable<Account>(); } }
+        public Table<Child> Childs { get { return GetTable<Child>(); } }
+        public Table<UserProjectCollaborationRequest> UserProjectCollaborationRequests { get { return GetTable<UserProjectCollaborationRequest>(); } }
     }
 }

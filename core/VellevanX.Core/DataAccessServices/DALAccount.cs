@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using VellevanX.Core.Helpers;
+using VellevanX.Core.Objects;
 
 namespace VellevanX.Core.DataAccessServices
 {
@@ -28,9 +29,7 @@ namespace VellevanX.Core.DataAccessServices
         internal static bool Register(string emailAddress, string password, int siteID, byte status, bool emailSignup,
             string firstName, string lastName, byte initialProduct, out string accountID)
         {
-            byte[] salt = new byte[16];
-            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
-                random.GetBytes(salt);
+            byte[] salt = NewSalt();
             string id = Guid.NewGuid().ToString();
             List<SqlParameter> parameters = new List<SqlParameter>
             {
@@ -50,6 +49,35 @@ namespace VellevanX.Core.DataAccessServices
             return registered;
         }
 
+        /// <summary>Checks the e-mail address and password: the account, or false with a message.</summary>
+        public bool AccountWebLogin(string emailAddress, string password, string installationID, out Account account, out string message)
+        {
+            account = null;
+            string accountID = Authenticate(emailAddress, password);
+            if (accountID == null)
+            {
+                message = "The e-mail address or password is incorrect.";
+                return false;
+            }
+            account = new Account();
+            account.GetAccountByID(accountID);
+            message = string.Empty;
+            return true;
+        }
+
+        /// <summary>Gives the account a new password (a new salt and hash); false when there is no such account.</summary>
+        public bool AccountChangePassword(string accountID, string newPassword)
+        {
+            byte[] salt = NewSalt();
+            List<SqlParameter> parameters = new List<SqlParameter>
+            {
+                DBHelper.NewParameter("@accountID", accountID),
+                DBHelper.NewParameter("@passwordSalt", Convert.ToBase64String(salt)),
+                DBHelper.NewParameter("@passwordHash", Hash(newPassword, salt))
+            };
+            return db.GetQueryRowCount("AccountChangePassword", parameters) > 0;
+        }
+
         /// <summary>The id of the account with that e-mail address and password, or null.</summary>
         internal static string Authenticate(string emailAddress, string password)
         {
@@ -59,6 +87,14 @@ namespace VellevanX.Core.DataAccessServices
                 return null;
             string hash = Hash(password, Convert.FromBase64String((string)row["passwordSalt"]));
             return hash == (string)row["passwordHash"] ? (string)row["id"] : null;
+        }
+
+        private static byte[] NewSalt()
+        {
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+                random.GetBytes(salt);
+            return salt;
         }
 
         internal static string Hash(string password, byte[] salt)
