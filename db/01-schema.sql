@@ -11,6 +11,7 @@ CREATE TABLE Account (
     siteID INT NOT NULL DEFAULT 0,
     statusID TINYINT UNSIGNED NOT NULL,
     initialProduct TINYINT UNSIGNED NULL,
+    brandID INT NOT NULL DEFAULT 1,
     firstName VARCHAR(100) NULL,
     lastName VARCHAR(100) NULL,
     emailSignup BOOLEAN NOT NULL DEFAULT 0,
@@ -92,6 +93,69 @@ CREATE TABLE UserCoupon (
     code VARCHAR(50) NOT NULL,
     emailAddress VARCHAR(255) NOT NULL,
     creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- Password reset requests; each is good once, until it expires
+CREATE TABLE ResetPasswordRequest (
+    id CHAR(36) NOT NULL PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    emailAddress VARCHAR(255) NOT NULL,
+    ip VARCHAR(45) NULL,
+    syb BOOLEAN NOT NULL,
+    brandID INT NOT NULL,
+    creationTimestamp DATETIME NOT NULL,
+    expirationTimestamp DATETIME NOT NULL,
+    used BOOLEAN NOT NULL DEFAULT 0
+);
+
+-- E-mails waiting to be sent (nothing sends them here)
+CREATE TABLE EmailQueue (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    accountID CHAR(36) NULL,
+    senderAddress VARCHAR(255) NULL,
+    fromAddress VARCHAR(255) NULL,
+    toAddresses TEXT NULL,
+    bccAddresses TEXT NULL,
+    subject VARCHAR(500) NULL,
+    bodyText LONGTEXT NULL,
+    htmlBody BOOLEAN NOT NULL,
+    emailType VARCHAR(50) NULL,
+    creationTimestamp DATETIME NOT NULL
+);
+
+-- Addresses that want no more e-mails of a type (for 'invite': from that inviting account)
+CREATE TABLE EmailOptOut (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    emailAddress VARCHAR(255) NOT NULL,
+    emailType VARCHAR(50) NOT NULL,
+    accountID CHAR(36) NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- Invitations an account sent (invited = 1) and sign-ups through its link (invited = 0);
+-- status 'I' invited, 'C' completed, 'X' the address had an account already
+CREATE TABLE Invitation (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    emailAddress VARCHAR(255) NULL,
+    invited BOOLEAN NOT NULL,
+    status CHAR(1) NOT NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- Referral credit (Pribero) an account earned and used
+CREATE TABLE PriberoCredit (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    total DOUBLE NOT NULL,
+    used DOUBLE NOT NULL DEFAULT 0
+);
+
+-- Users' projects
+CREATE TABLE UserProject (
+    clientID VARCHAR(64) NOT NULL PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    autoGenerate BOOLEAN NOT NULL DEFAULT 1
 );
 
 -- Brand e-mail info (LandaLin/VellevanX BrandEmailInfo)

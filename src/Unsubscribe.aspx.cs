@@ -1,6 +1,7 @@
 namespace MyAccount
 {
 	using VellevanX.Core.Objects;
+	using Ninject;
 	using System;
 
 	public class Unsubscribe : System.Web.UI.Page, IUnsubscribeView

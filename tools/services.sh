@@ -4,6 +4,8 @@ ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 RUN="$ROOT/.run"
 
 site_build() {
+    mkdir -p "$ROOT/stubs/Kernel32/bin" &&
+    cc -shared -fPIC -O2 -o "$ROOT/stubs/Kernel32/bin/libkernel32.so" "$ROOT/stubs/Kernel32/kernel32.c" &&
     dotnet build "$ROOT/stubs/SqlServerStandIn/SqlServerStandIn.csproj" -nologo -v q &&
     dotnet build "$ROOT/src/MyAccount.csproj" -nologo -v q
 }
@@ -44,7 +46,7 @@ site_start() {
     db_start "$1" || return 1
     mkdir -p "$RUN/eventlog" "$RUN/nginx-tmp"
     export MONO_EVENTLOG_TYPE="local:$RUN/eventlog"
-    fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9000 \
+    LD_PRELOAD="$ROOT/stubs/Kernel32/bin/libkernel32.so" fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9000 \
         /logfile="$RUN/fastcgi.log" /loglevels=Standard > "$RUN/fastcgi.out" 2>&1 &
     echo $! > "$RUN/fastcgi.pid"
     sed -e "s|@RUN@|$RUN|g" -e "s|@SRC@|$ROOT/src|g" "$ROOT/tools/nginx.conf" > "$RUN/nginx.conf"

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using System.Security.Cryptography;
 using VellevanX.Core.Helpers;
 using VellevanX.Core.Objects;
+using VellevanX.Core.Utility;
 
 namespace VellevanX.Core.DataAccessServices
 {
@@ -76,6 +78,49 @@ namespace VellevanX.Core.DataAccessServices
                 DBHelper.NewParameter("@passwordHash", Hash(newPassword, salt))
             };
             return db.GetQueryRowCount("AccountChangePassword", parameters) > 0;
+        }
+
+        /// <summary>The account's invite URL (the www site's join page with its IdHash), e-mail address and names; false when there is no such account.</summary>
+        public bool GetAccountInviteInfo(string accountID, ref string inviteURL, ref string emailAddress, ref string firstName, ref string lastName)
+        {
+            DataRow row = db.GetQueryDataRow("AccountGetByID", AccountParameter(accountID));
+            if (row == null)
+                return false;
+            inviteURL = Pilot.Access["WwwSiteAddress"] + "/join?ref=" + (string)row["idHash"];
+            emailAddress = (string)row["emailAddress"];
+            firstName = row["firstName"] as string ?? "";
+            lastName = row["lastName"] as string ?? "";
+            return true;
+        }
+
+        /// <summary>The account's invitations and the sign-ups through its link, newest first; null when there are none.</summary>
+        public AccountInvitation[] GetAccountInvitationStatus(string accountID)
+        {
+            DataTable table = db.GetQueryDataTable("GetAccountInvitationStatus", AccountParameter(accountID));
+            if (table.Rows.Count == 0)
+                return null;
+            return table.Rows.Cast<DataRow>().Select(row => new AccountInvitation
+            {
+                Invited = (bool)row["invited"],
+                EmailAddress = row["emailAddress"] as string,
+                CreationTimestamp = (DateTime)row["creationTimestamp"],
+                Status = (string)row["status"]
+            }).ToArray();
+        }
+
+        /// <summary>The referral credit (Pribero) the account earned, used and has left.</summary>
+        public bool GetAccountPriberoDetail(string accountID, ref double total, ref double used, ref double available)
+        {
+            DataRow row = db.GetQueryDataRow("GetAccountPriberoDetail", AccountParameter(accountID));
+            total = (double)row["total"];
+            used = (double)row["used"];
+            available = total - used;
+            return true;
+        }
+
+        private static List<SqlParameter> AccountParameter(string accountID)
+        {
+            return new List<SqlParameter> { DBHelper.NewParameter("@accountID", accountID) };
         }
 
         /// <summary>The id of the account with that e-mail address and password, or null.</summary>

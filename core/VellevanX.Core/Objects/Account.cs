@@ -12,6 +12,10 @@ namespace VellevanX.Core.Objects
     {
         public Guid ID { get; private set; }
         public string EmailAddress { get; private set; }
+        public int brandID { get; private set; }
+
+        /// <summary>A hash of the account's id that links (such as unsubscribe links) carry instead of the id.</summary>
+        public string IdHash { get; private set; }
 
         /// <summary>The token in an encrypted token string, or null when it doesn't decrypt.</summary>
         public static AccountToken GetDecryptedToken(string tokenValue)
@@ -40,7 +44,16 @@ namespace VellevanX.Core.Objects
                 return false;
             ID = new Guid((string)row["id"]);
             EmailAddress = (string)row["emailAddress"];
+            brandID = (int)row["brandID"];
+            IdHash = (string)row["idHash"];
             return true;
+        }
+
+        /// <summary>The setting's name for the brand: "key_brandID" where the settings have it, else the key.</summary>
+        public string GetPilotKey(string key, int brandID)
+        {
+            string brandKey = key + "_" + brandID;
+            return Pilot.Access[brandKey] != null ? brandKey : key;
         }
     }
 }
