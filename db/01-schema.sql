@@ -54,6 +54,8 @@ CREATE TABLE AccountAddress (
     zipCode VARCHAR(20) NULL,
     countryISOCode CHAR(2) NULL,
     phone VARCHAR(30) NULL,
+    isShipping BOOLEAN NOT NULL DEFAULT 1,
+    isBilling BOOLEAN NOT NULL DEFAULT 0,
     creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
@@ -85,6 +87,33 @@ CREATE TABLE BillingAddress (
 CREATE TABLE AccountDefaultBillingAddress (
     accountID CHAR(36) NOT NULL PRIMARY KEY,
     accountAddressID INT NOT NULL
+);
+
+-- Saved cards (the number encrypted)
+CREATE TABLE AccountPayment (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    creditCardNumber VARCHAR(255) NULL,
+    creditCardLabel VARCHAR(30) NULL,
+    expiresMonth SMALLINT NOT NULL,
+    expiresYear SMALLINT NOT NULL,
+    isDefault BOOLEAN NOT NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- Countries the site ships to (freeTextState: the state is typed, not chosen) and their states
+CREATE TABLE Country (
+    isoCode CHAR(2) NOT NULL PRIMARY KEY,
+    name VARCHAR(100) NOT NULL,
+    sortOrder INT NOT NULL,
+    freeTextState BOOLEAN NOT NULL
+);
+
+CREATE TABLE State (
+    countryISOCode CHAR(2) NOT NULL,
+    code VARCHAR(10) NOT NULL,
+    name VARCHAR(100) NOT NULL,
+    PRIMARY KEY (countryISOCode, code)
 );
 
 -- Coupons recorded for an e-mail address at sign-up

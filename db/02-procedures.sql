@@ -122,6 +122,135 @@ BEGIN
     UPDATE UserProject up SET up.autoGenerate = 0 WHERE up.accountID = accountID AND up.clientID = clientID;
 END //
 
+-- Shipping addresses: a save answers the address's id, or no row for another account's address.
+CREATE PROCEDURE AccountAddressGet(accountID CHAR(36), addressID INT)
+BEGIN
+    SELECT a.*, d.accountID IS NOT NULL AS isDefaultShipping
+    FROM AccountAddress a LEFT JOIN AccountDefaultShippingAddress d ON d.accountAddressID = a.id
+    WHERE a.accountID = accountID AND (addressID IS NULL OR a.id = addressID)
+    ORDER BY isDefaultShipping DESC, a.creationTimestamp DESC, a.id DESC;
+END //
+
+CREATE PROCEDURE AccountAddressSave(addressID INT, accountID CHAR(36), title VARCHAR(20), firstName VARCHAR(100),
+    lastName VARCHAR(100), address VARCHAR(255), address2 VARCHAR(255), city VARCHAR(100), state VARCHAR(100),
+    zipCode VARCHAR(20), countryISOCode CHAR(2), phone VARCHAR(30), isShipping BOOLEAN, isBilling BOOLEAN, isDefault BOOLEAN)
+BEGIN
+    DECLARE savedID INT DEFAULT addressID;
+    IF addressID = 0 THEN
+        INSERT INTO AccountAddress (accountID, title, firstName, lastName, address, address2, city, state, zipCode, countryISOCode, phone, isShipping, isBilling)
+        VALUES (accountID, title, firstName, lastName, address, address2, city, state, zipCode, countryISOCode, phone, isShipping, isBilling);
+        SET savedID = LAST_INSERT_ID();
+    ELSE
+        UPDATE AccountAddress a SET a.title = title, a.firstName = firstName, a.lastName = lastName, a.address = address,
+            a.address2 = address2, a.city = city, a.state = state, a.zipCode = zipCode, a.countryISOCode = countryISOCode,
+            a.phone = phone, a.isShipping = isShipping, a.isBilling = isBilling
+        WHERE a.id = addressID AND a.accountID = accountID;
+    END IF;
+    IF EXISTS (SELECT 1 FROM AccountAddress a WHERE a.id = savedID AND a.accountID = accountID) THEN
+        IF isDefault THEN
+            REPLACE INTO AccountDefaultShippingAddress (accountID, accountAddressID) VALUES (accountID, savedID);
+        ELSE
+            DELETE FROM AccountDefaultShippingAddress WHERE accountAddressID = savedID;
+        END IF;
+        SELECT savedID AS id;
+    END IF;
+END //
+
+CREATE PROCEDURE AccountAddressRemove(accountID CHAR(36), addressID INT)
+BEGIN
+    DELETE d FROM AccountDefaultShippingAddress d WHERE d.accountID = accountID AND d.accountAddressID = addressID;
+    DELETE a FROM AccountAddress a WHERE a.accountID = accountID AND a.id = addressID;
+END //
+
+-- Billing addresses, alike
+CREATE PROCEDURE BillingAddressGet(accountID CHAR(36), addressID INT)
+BEGIN
+    SELECT b.*, d.accountID IS NOT NULL AS isDefaultBilling
+    FROM BillingAddress b LEFT JOIN AccountDefaultBillingAddress d ON d.accountID = b.accountID AND d.accountAddressID = b.id
+    WHERE b.accountID = accountID AND b.id = addressID;
+END //
+
+CREATE PROCEDURE BillingAddressSave(addressID INT, accountID CHAR(36), title VARCHAR(20), firstName VARCHAR(100),
+    lastName VARCHAR(100), address VARCHAR(255), address2 VARCHAR(255), city VARCHAR(100), state VARCHAR(100),
+    zipCode VARCHAR(20), countryISOCode CHAR(2), phone VARCHAR(30), creditCardNumber VARCHAR(255),
+    creditCardLabel VARCHAR(30), expiresMonth SMALLINT, expiresYear SMALLINT, isDefault BOOLEAN)
+BEGIN
+    DECLARE savedID INT DEFAULT addressID;
+    IF addressID = 0 THEN
+        INSERT INTO BillingAddress (accountID, title, firstName, lastName, address, address2, city, state, zipCode, countryISOCode,
+            phone, creditCardNumber, creditCardLabel, expiresMonth, expiresYear)
+        VALUES (accountID, title, firstName, lastName, address, address2, city, state, zipCode, countryISOCode,
+            phone, creditCardNumber, creditCardLabel, expiresMonth, expiresYear);
+        SET savedID = LAST_INSERT_ID();
+    ELSE
+        -- An empty card number keeps the stored one.
+        UPDATE BillingAddress b SET b.title = title, b.firstName = firstName, b.lastName = lastName, b.address = address,
+            b.address2 = address2, b.city = city, b.state = state, b.zipCode = zipCode, b.countryISOCode = countryISOCode,
+            b.phone = phone, b.creditCardNumber = COALESCE(NULLIF(creditCardNumber, ''), b.creditCardNumber),
+            b.creditCardLabel = creditCardLabel, b.expiresMonth = expiresMonth, b.expiresYear = expiresYear
+        WHERE b.id = addressID AND b.accountID = accountID;
+    END IF;
+    IF EXISTS (SELECT 1 FROM BillingAddress b WHERE b.id = savedID AND b.accountID = accountID) THEN
+        IF isDefault THEN
+            REPLACE INTO AccountDefaultBillingAddress (accountID, accountAddressID) VALUES (accountID, savedID);
+        ELSE
+            DELETE FROM AccountDefaultBillingAddress WHERE accountAddressID = savedID;
+        END IF;
+        SELECT savedID AS id;
+    END IF;
+END //
+
+CREATE PROCEDURE BillingAddressRemove(accountID CHAR(36), addressID INT)
+BEGIN
+    DELETE d FROM AccountDefaultBillingAddress d WHERE d.accountID = accountID AND d.accountAddressID = addressID;
+    DELETE b FROM BillingAddress b WHERE b.accountID = accountID AND b.id = addressID;
+END //
+
+-- Saved cards
+CREATE PROCEDURE AccountPaymentSave(paymentID INT, accountID CHAR(36), creditCardNumber VARCHAR(255), creditCardLabel VARCHAR(30),
+    expiresMonth SMALLINT, expiresYear SMALLINT, isDefault BOOLEAN)
+BEGIN
+    DECLARE savedID INT DEFAULT paymentID;
+    IF isDefault THEN
+        UPDATE AccountPayment p SET p.isDefault = 0 WHERE p.accountID = accountID;
+    END IF;
+    IF paymentID = 0 THEN
+        INSERT INTO AccountPayment (accountID, creditCardNumber, creditCardLabel, expiresMonth, expiresYear, isDefault)
+        VALUES (accountID, creditCardNumber, creditCardLabel, expiresMonth, expiresYear, isDefault);
+        SET savedID = LAST_INSERT_ID();
+    ELSE
+        -- No card number keeps the stored card.
+        UPDATE AccountPayment p SET p.creditCardNumber = COALESCE(creditCardNumber, p.creditCardNumber),
+            p.creditCardLabel = COALESCE(creditCardLabel, p.creditCardLabel),
+            p.expiresMonth = expiresMonth, p.expiresYear = expiresYear, p.isDefault = isDefault
+        WHERE p.id = paymentID AND p.accountID = accountID;
+    END IF;
+    SELECT p.id, p.creditCardLabel FROM AccountPayment p WHERE p.id = savedID AND p.accountID = accountID;
+END //
+
+CREATE PROCEDURE AccountPaymentList(accountID CHAR(36))
+BEGIN
+    SELECT p.id, p.creditCardLabel, p.expiresMonth, p.expiresYear, p.isDefault FROM AccountPayment p
+    WHERE p.accountID = accountID ORDER BY p.isDefault DESC, p.id DESC;
+END //
+
+CREATE PROCEDURE AccountPaymentRemove(accountID CHAR(36), paymentID INT)
+BEGIN
+    DELETE p FROM AccountPayment p WHERE p.accountID = accountID AND p.id = paymentID;
+END //
+
+-- Countries in their order, and a country's states (none for a country whose state is typed)
+CREATE PROCEDURE CountryList()
+BEGIN
+    SELECT c.isoCode, c.name, c.freeTextState FROM Country c ORDER BY c.sortOrder;
+END //
+
+CREATE PROCEDURE StateList(countryISOCode CHAR(2))
+BEGIN
+    SELECT c.freeTextState, s.code, s.name FROM Country c LEFT JOIN State s ON s.countryISOCode = c.isoCode
+    WHERE c.isoCode = countryISOCode ORDER BY s.name;
+END //
+
 -- With firstTimeOnly, a code already recorded for the address is not recorded again.
 CREATE PROCEDURE CSI_AddUserCoupon(code VARCHAR(50), emailAddress VARCHAR(255), firstTimeOnly BOOLEAN)
 BEGIN

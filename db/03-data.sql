@@ -12,3 +12,12 @@ INSERT INTO GiftCardPrefix (prefix, validProducts) VALUES
     ('GRP', 'Photo books, calendars and greeting cards'),
     ('LVS', 'Photo books'),
     ('WAG', 'Canvas prints and posters');
+
+INSERT INTO Country (isoCode, name, sortOrder, freeTextState) VALUES
+    ('US', 'United States', 1, 0),
+    ('CA', 'Canada', 2, 0),
+    ('GB', 'United Kingdom', 3, 1);
+
+INSERT INTO State (countryISOCode, code, name) VALUES
+    ('US', 'CA', 'California'), ('US', 'NY', 'New York'), ('US', 'OR', 'Oregon'), ('US', 'TX', 'Texas'), ('US', 'WA', 'Washington'),
+    ('CA', 'BC', 'British Columbia'), ('CA', 'ON', 'Ontario'), ('CA', 'QC', 'Quebec');

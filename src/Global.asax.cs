@@ -11,6 +11,9 @@ namespace MyAccount
 {
     public class Global : HttpApplication
     {
+        /// <summary>Event-log categories of the site's pages.</summary>
+        public enum EventCategoryType { Mylife = 10 }
+
         protected void Application_Start(object sender, EventArgs e)
         {
             if (!System.Diagnostics.EventLog.SourceExists("Vellevan Server, Version 0.1.0"))

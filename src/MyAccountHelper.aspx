@@ -1,2 +1,1 @@
-<%@ Page Language="C#" AutoEventWireup="true" ValidateRequest="false" Inherits="MyAccount.MyAccountHelper" %>
-<form id="form1" runat="server" visible="false"></form>
+<%@ Page Language="C#" AutoEventWireup="true" ValidateRequest="false" Inherits="MyAccount.MyAccountHelper" %><form id="form1" runat="server" visible="false"></form>

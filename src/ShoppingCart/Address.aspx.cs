@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 using Vellevan = VellevanX.Core;
 using VellevanX.Core.Logger;
 using VellevanX.Core.Utility;
-using VellevanX.Core.Managers;
 using VellevanX.Core.Objects;
 using VellevanX.Core.DataAccessServices;
 

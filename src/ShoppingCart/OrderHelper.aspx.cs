@@ -12,10 +12,7 @@ using VellevanX.Core;
 using VellevanX.Core.DataAccessServices;
 using VellevanX.Core.Logger;
 using VellevanX.Core.Objects;
-using VellevanX.Core.PrintServiceRef;
-using VellevanX.Core.ShippingServiceRef;
 using VellevanX.Core.Utility;
-using MailMessage = VellevanX.Core.Objects.MailMessage;
 
 
     namespace ShoppingCart
@@ -255,7 +252,7 @@ using MailMessage = VellevanX.Core.Objects.MailMessage;
 							}
 							else
 							{
-								BillingAddress billingAddress = new BillingAddress();
+								VellevanX.Core.Objects.BillingAddress billingAddress = new VellevanX.Core.Objects.BillingAddress();
 								if (!billingAddress.RemoveBillingAddressByID(accountToken.token.accountID, long.Parse(Request.Params["labelID"])))
 								{
 									resultXML = ReturnCodesHelper.BuildResultXML(ReturnCodes.UNSPECIFIED_FAILURE, "<ErrorDescription>Error Deleting Record</ErrorDescription>");

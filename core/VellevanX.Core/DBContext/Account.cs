@@ -26,5 +26,24 @@ namespace VellevanX.Core.DBContext
 
         [Association(Storage = "childs", ThisKey = "id", OtherKey = "parentAccountID")]
         public EntitySet<Child> Childs { get { return childs; } set { childs.Assign(value); } }
+
+        private EntitySet<AccountAddress> accountAddresses = new EntitySet<AccountAddress>();
+
+        [Association(Storage = "accountAddresses", ThisKey = "id", OtherKey = "accountID")]
+        public EntitySet<AccountAddress> AccountAddresses { get { return accountAddresses; } set { accountAddresses.Assign(value); } }
+
+        private EntitySet<BillingAddress> billingAddresses = new EntitySet<BillingAddress>();
+
+        [Association(Storage = "billingAddresses", ThisKey = "id", OtherKey = "accountID")]
+        public EntitySet<BillingAddress> BillingAddresses { get { return billingAddresses; } set { billingAddresses.Assign(value); } }
+
+        private EntitySet<AccountDefaultBillingAddress> defaultBillingAddresses = new EntitySet<AccountDefaultBillingAddress>();
+
+        [Association(Storage = "defaultBillingAddresses", ThisKey = "id", OtherKey = "accountID")]
+        public EntitySet<AccountDefaultBillingAddress> AccountDefaultBillingAddresses
+        {
+            get { return defaultBillingAddresses; }
+            set { defaultBillingAddresses.Assign(value); }
+        }
     }
 }

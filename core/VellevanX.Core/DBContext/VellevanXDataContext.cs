@@ -17,6 +17,10 @@ namespace VellevanX.Core.DBContext
 
         public Table<Account> Accounts { get { return GetTable<Account>(); } }
         public Table<Child> Childs { get { return GetTable<Child>(); } }
+        public Table<AccountAddress> AccountAddresses { get { return GetTable<AccountAddress>(); } }
+        public Table<AccountDefaultShippingAddress> AccountDefaultShippingAddresses { get { return GetTable<AccountDefaultShippingAddress>(); } }
+        public Table<BillingAddress> BillingAddresses { get { return GetTable<BillingAddress>(); } }
+        public Table<AccountDefaultBillingAddress> AccountDefaultBillingAddresses { get { return GetTable<AccountDefaultBillingAddress>(); } }
         public Table<UserProjectCollaborationRequest> UserProjectCollaborationRequests { get { return GetTable<UserProjectCollaborationRequest>(); } }
     }
 }

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Xml.Linq;
 using VellevanX.Core.Helpers;
 using VellevanX.Core.Objects;
 using VellevanX.Core.Utility;
@@ -115,6 +116,32 @@ namespace VellevanX.Core.DataAccessServices
             total = (double)row["total"];
             used = (double)row["used"];
             available = total - used;
+            return true;
+        }
+
+        /// <summary>The result XML with a PaymentOption element for each of the account's saved cards.</summary>
+        public bool AccountGetPaymentOptions(string accountID, ref string xml)
+        {
+            DataTable table = db.GetQueryDataTable("AccountPaymentList", AccountParameter(accountID));
+            xml = ReturnCodesHelper.BuildResultXML(ReturnCodes.SUCCESS, string.Concat(table.Rows.Cast<DataRow>().Select(row => new XElement("PaymentOption",
+                new XAttribute("id", row["id"]), new XAttribute("creditCard", row["creditCardLabel"] as string ?? ""),
+                new XAttribute("expiresMonth", row["expiresMonth"]), new XAttribute("expiresYear", row["expiresYear"]),
+                new XAttribute("isDefault", (bool)row["isDefault"] ? "1" : "0")).ToString())));
+            return true;
+        }
+
+        /// <summary>A BillingAddress element for the account's billing address; false when it has none with that id.</summary>
+        public bool AccountGetBillingAddressOptions(string accountID, long billingAddressID, ref string xml)
+        {
+            BillingAddress address = new BillingAddress();
+            if (!address.GetAddressByID(accountID, (int)billingAddressID))
+                return false;
+            xml = new XElement("BillingAddress", new XAttribute("labelID", address.ID), new XAttribute("name", address.FirstName + " " + address.LastName),
+                new XAttribute("address", address.Address ?? ""), new XAttribute("address2", address.Address2 ?? ""), new XAttribute("city", address.City ?? ""),
+                new XAttribute("zipcode", address.ZipCode ?? ""), new XAttribute("state", address.State ?? ""), new XAttribute("country", address.CountryISOCode ?? ""),
+                new XAttribute("phone", address.Phone ?? ""), new XAttribute("creditCard", address.CreditCardLabel ?? ""),
+                new XAttribute("expiresMonth", address.ExpiresMonth), new XAttribute("expiresYear", address.ExpiresYear),
+                new XAttribute("isDefault", address.IsDefaultBilling ? "1" : "0")).ToString(SaveOptions.DisableFormatting);
             return true;
         }
 

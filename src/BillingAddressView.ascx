@@ -1,0 +1,7 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="MyAccount.BillingAddressView" %>
+<%@ Register TagPrefix="uc" TagName="AddressView" Src="~/AddressView.ascx" %>
+<div class="address">
+    <strong><asp:Literal ID="litFirstName" runat="server" /> <asp:Literal ID="litLastName" runat="server" /></strong>
+    <div>Card: <asp:Literal ID="litCC" runat="server" /></div>
+    <uc:AddressView ID="address" runat="server" AllowEdit="true" />
+</div>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="ShoppingCart.OrderHelper" %><form id="form1" runat="server" visible="false"></form>
