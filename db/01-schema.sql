@@ -89,6 +89,76 @@ CREATE TABLE AccountDefaultBillingAddress (
     accountAddressID INT NOT NULL
 );
 
+-- Orders (status: 0, 2, 5-7, 80, 100-112 in production; 3 and 8 shipped once shipTimestamp is past; 4, 210, 500 cancelled)
+CREATE TABLE VellevanOrder (
+    orderNumber VARCHAR(20) NOT NULL PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    status SMALLINT NOT NULL,
+    creationTimestamp DATETIME NOT NULL,
+    modificationTimestamp DATETIME NOT NULL,
+    shipTimestamp DATETIME NULL,
+    partnerOrderNumber VARCHAR(40) NOT NULL DEFAULT '',
+    shippingVia VARCHAR(50) NULL,
+    shipToFirstName VARCHAR(100) NULL,
+    shipToLastName VARCHAR(100) NULL,
+    shipToAddress VARCHAR(255) NULL,
+    shipToAddress2 VARCHAR(255) NULL,
+    shipToCity VARCHAR(100) NULL,
+    shipToState VARCHAR(100) NULL,
+    shipToZipCode VARCHAR(20) NULL,
+    shipToCountry CHAR(2) NULL
+);
+
+CREATE TABLE VellevanOrderItem (
+    orderNumber VARCHAR(20) NOT NULL,
+    orderLine INT NOT NULL,
+    vellevanSku VARCHAR(40) NOT NULL,
+    productDescription VARCHAR(255) NOT NULL,
+    orderQuantity INT NOT NULL,
+    itemPrice FLOAT NOT NULL,
+    projectTitle VARCHAR(255) NULL,
+    clientID VARCHAR(64) NULL,
+    orderItemResultXML TEXT NULL,
+    PRIMARY KEY (orderNumber, orderLine)
+);
+
+-- Pre-orders (yearbooks ordered before the project's deadline) and their items
+CREATE TABLE PreOrder (
+    preOrderNumber VARCHAR(20) NOT NULL PRIMARY KEY,
+    accountID CHAR(36) NOT NULL,
+    status SMALLINT NOT NULL,
+    creationTimestamp DATETIME NOT NULL,
+    projectTitle VARCHAR(255) NULL
+);
+
+CREATE TABLE PreOrderItem (
+    preOrderNumber VARCHAR(20) NOT NULL,
+    itemLine INT NOT NULL,
+    productDescription VARCHAR(255) NOT NULL,
+    itemQuantity INT NOT NULL,
+    PRIMARY KEY (preOrderNumber, itemLine)
+);
+
+-- Pre-paid code (IDD) orders, a row per order line, and their codes (orderStatus 210: cancelled)
+CREATE TABLE IDDOrder (
+    orderNumber VARCHAR(20) NOT NULL,
+    orderLine INT NOT NULL,
+    accountID CHAR(36) NOT NULL,
+    productDescription VARCHAR(255) NOT NULL,
+    orderStatus SMALLINT NOT NULL,
+    expirationDate DATETIME NULL,
+    creationTimestamp DATETIME NOT NULL,
+    modificationTimestamp DATETIME NOT NULL,
+    PRIMARY KEY (orderNumber, orderLine)
+);
+
+CREATE TABLE IDDCode (
+    orderNumber VARCHAR(20) NOT NULL,
+    orderLine INT NOT NULL,
+    code VARCHAR(40) NOT NULL,
+    PRIMARY KEY (orderNumber, orderLine, code)
+);
+
 -- Saved cards (the number encrypted)
 CREATE TABLE AccountPayment (
     id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,

@@ -251,6 +251,53 @@ BEGIN
     WHERE c.isoCode = countryISOCode ORDER BY s.name;
 END //
 
+-- Order history: the orders grid (a row per order line, newest order first), the pre-orders grid and the IDD grid
+CREATE PROCEDURE AcctMgmt_GetOrderHistory(accountID CHAR(36))
+BEGIN
+    SELECT o.orderNumber, i.orderLine, o.status, COALESCE(o.shipTimestamp, TIMESTAMP '9999-12-31 00:00:00') AS shipTimestamp,
+        o.partnerOrderNumber, i.orderItemResultXML, i.vellevanSku, o.creationTimestamp, i.projectTitle, i.clientID,
+        i.productDescription, i.orderQuantity
+    FROM VellevanOrder o JOIN VellevanOrderItem i ON i.orderNumber = o.orderNumber
+    WHERE o.accountID = accountID ORDER BY o.creationTimestamp DESC, o.orderNumber, i.orderLine;
+END //
+
+CREATE PROCEDURE AcctMgmt_GetPreOrderHistory(accountID CHAR(36))
+BEGIN
+    SELECT p.preOrderNumber AS orderNumber, i.itemLine AS orderLine, p.creationTimestamp, p.projectTitle,
+        i.productDescription, i.itemQuantity
+    FROM PreOrder p JOIN PreOrderItem i ON i.preOrderNumber = p.preOrderNumber
+    WHERE p.accountID = accountID ORDER BY p.creationTimestamp DESC, p.preOrderNumber, i.itemLine;
+END //
+
+CREATE PROCEDURE AcctMgmt_GetIDDOrders(accountID CHAR(36))
+BEGIN
+    SELECT d.orderNumber, d.orderLine, d.productDescription, d.orderStatus, d.expirationDate, d.creationTimestamp, d.modificationTimestamp
+    FROM IDDOrder d WHERE d.accountID = accountID ORDER BY d.creationTimestamp DESC, d.orderNumber, d.orderLine;
+END //
+
+CREATE PROCEDURE AcctMgmt_GetIDDOrder(orderNumber VARCHAR(20), orderLine INT)
+BEGIN
+    SELECT UPPER(c.code) AS codeUpperCase FROM IDDCode c WHERE c.orderNumber = orderNumber AND c.orderLine = orderLine ORDER BY c.code;
+END //
+
+-- One row; line0 is empty when the order is not that account's.
+CREATE PROCEDURE AcctMgmt_GetShippingInfo(accountID CHAR(36), orderNumber VARCHAR(20))
+BEGIN
+    SELECT COALESCE(x.line0, '') AS line0, x.line1, x.line2, x.line3, x.line4, x.creationTimestamp
+    FROM (SELECT 1 AS one) d LEFT JOIN (
+        SELECT CONCAT_WS(' ', o.shipToFirstName, o.shipToLastName) AS line0, o.shipToAddress AS line1,
+            COALESCE(o.shipToAddress2, '') AS line2, CONCAT(o.shipToCity, ', ', o.shipToState, ' ', o.shipToZipCode) AS line3,
+            c.name AS line4, o.creationTimestamp
+        FROM VellevanOrder o LEFT JOIN Country c ON c.isoCode = o.shipToCountry
+        WHERE o.orderNumber = orderNumber AND o.accountID = accountID) x ON 1 = 1;
+END //
+
+CREATE PROCEDURE AcctMgmt_GetShippingVia(orderNumber VARCHAR(20))
+BEGIN
+    SELECT o.shippingVia, CONCAT_WS(' ', o.shipToFirstName, o.shipToLastName) AS sentToName
+    FROM VellevanOrder o WHERE o.orderNumber = orderNumber;
+END //
+
 -- With firstTimeOnly, a code already recorded for the address is not recorded again.
 CREATE PROCEDURE CSI_AddUserCoupon(code VARCHAR(50), emailAddress VARCHAR(255), firstTimeOnly BOOLEAN)
 BEGIN

@@ -7,11 +7,8 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using VellevanX.Model.Accounts;
 using VellevanX.Core.DataAccessServices;
 using VellevanX.Core.Logger;
-using VellevanX.Core.Helpers.PrintServices;
-using VellevanX.Core.Uploading;
 using VellevanX.Core.Utility;
 using VellevanX.Core.Helpers;
 
