@@ -106,7 +106,26 @@ CREATE TABLE VellevanOrder (
     shipToCity VARCHAR(100) NULL,
     shipToState VARCHAR(100) NULL,
     shipToZipCode VARCHAR(20) NULL,
-    shipToCountry CHAR(2) NULL
+    shipToCountry CHAR(2) NULL,
+    billToFirstName VARCHAR(100) NOT NULL DEFAULT '',
+    emailAddress VARCHAR(255) NOT NULL DEFAULT '',
+    brandID INT NULL,
+    -- paymentResult: the gateway's answer to the charge, e.g. 'Approved: <id>', 'Braintree: <id>', 'PayPal: <id>';
+    -- 'Vellevan…' when nothing was charged (credits)
+    paymentGateway VARCHAR(30) NOT NULL DEFAULT '',
+    paymentResult VARCHAR(500) NOT NULL DEFAULT '',
+    ccNumber VARCHAR(255) NOT NULL DEFAULT '',
+    isYearbookPaymentProcessor BOOLEAN NOT NULL DEFAULT 0,
+    shippingTotal FLOAT NOT NULL DEFAULT 0,
+    taxesTotal FLOAT NOT NULL DEFAULT 0,
+    internationalSurchargeTotal FLOAT NOT NULL DEFAULT 0,
+    couponDiscount FLOAT NOT NULL DEFAULT 0,
+    picabucksAmount FLOAT NOT NULL DEFAULT 0,
+    promotionDiscount FLOAT NOT NULL DEFAULT 0,
+    giftCardAmount FLOAT NOT NULL DEFAULT 0,
+    orderTotal FLOAT NOT NULL DEFAULT 0,
+    cancellationReasonID INT NULL,
+    cancellationReason VARCHAR(500) NULL
 );
 
 CREATE TABLE VellevanOrderItem (
@@ -122,30 +141,71 @@ CREATE TABLE VellevanOrderItem (
     PRIMARY KEY (orderNumber, orderLine)
 );
 
--- Pre-orders (yearbooks ordered before the project's deadline) and their items
+-- Pre-orders (yearbooks ordered before the project's deadline) and their items; status 1 open, 2 cancelled by the
+-- customer, 3 cancelled with a child pre-order, 4 cancelled by the adviser. A child pre-order (e.g. a personalized
+-- section) names its basePreOrderNumber.
 CREATE TABLE PreOrder (
     preOrderNumber VARCHAR(20) NOT NULL PRIMARY KEY,
+    basePreOrderNumber VARCHAR(20) NOT NULL DEFAULT '',
     accountID CHAR(36) NOT NULL,
     status SMALLINT NOT NULL,
     creationTimestamp DATETIME NOT NULL,
-    projectTitle VARCHAR(255) NULL
+    projectPK INT NULL,
+    projectTitle VARCHAR(255) NULL,
+    brandID INT NULL,
+    billToFirstName VARCHAR(100) NOT NULL DEFAULT '',
+    shipToFirstName VARCHAR(100) NULL,
+    shipToLastName VARCHAR(100) NULL,
+    emailAddress VARCHAR(255) NOT NULL DEFAULT '',
+    paymentGateway VARCHAR(30) NOT NULL DEFAULT '',
+    paymentResult VARCHAR(500) NOT NULL DEFAULT '',
+    ccNumber VARCHAR(255) NOT NULL DEFAULT '',
+    isYearbookPaymentProcessor BOOLEAN NOT NULL DEFAULT 1,
+    usesTaxService BOOLEAN NOT NULL DEFAULT 0,
+    coverStampPrice FLOAT NULL,
+    coverStampPaymentResult VARCHAR(500) NULL,
+    shippingTotal FLOAT NOT NULL DEFAULT 0,
+    taxTotal FLOAT NOT NULL DEFAULT 0,
+    internationalSurchargeTotal FLOAT NOT NULL DEFAULT 0,
+    couponDiscount FLOAT NOT NULL DEFAULT 0,
+    picabucksAmount FLOAT NOT NULL DEFAULT 0,
+    promotionDiscount FLOAT NOT NULL DEFAULT 0,
+    giftCardAmount FLOAT NOT NULL DEFAULT 0,
+    preOrderTotal FLOAT NOT NULL DEFAULT 0,
+    cancellationReasonID INT NULL,
+    cancellationReason VARCHAR(500) NULL
 );
 
 CREATE TABLE PreOrderItem (
     preOrderNumber VARCHAR(20) NOT NULL,
     itemLine INT NOT NULL,
+    sku VARCHAR(40) NOT NULL DEFAULT 'YB',
     productDescription VARCHAR(255) NOT NULL,
     itemQuantity INT NOT NULL,
+    itemPrice FLOAT NOT NULL DEFAULT 0,
+    isPersonalizedSection BOOLEAN NOT NULL DEFAULT 0,
+    personalizedPrice FLOAT NOT NULL DEFAULT 0,
+    personalizedPaymentResult VARCHAR(500) NULL,
+    finalizedDate DATETIME NULL,
     PRIMARY KEY (preOrderNumber, itemLine)
 );
 
--- Pre-paid code (IDD) orders, a row per order line, and their codes (orderStatus 210: cancelled)
+-- A yearbook project's store: until when it takes pre-orders
+CREATE TABLE UserProjectStore (
+    projectPK INT NOT NULL PRIMARY KEY,
+    preorderDeadline DATETIME NOT NULL
+);
+
+-- Pre-paid code (IDD) orders, a row per order line (the order itself is in VellevanOrder), and their codes;
+-- orderStatus 210: cancelled; a balance under the amount: codes were used
 CREATE TABLE IDDOrder (
     orderNumber VARCHAR(20) NOT NULL,
     orderLine INT NOT NULL,
     accountID CHAR(36) NOT NULL,
     productDescription VARCHAR(255) NOT NULL,
     orderStatus SMALLINT NOT NULL,
+    amount FLOAT NOT NULL DEFAULT 0,
+    balance FLOAT NOT NULL DEFAULT 0,
     expirationDate DATETIME NULL,
     creationTimestamp DATETIME NOT NULL,
     modificationTimestamp DATETIME NOT NULL,
@@ -157,6 +217,24 @@ CREATE TABLE IDDCode (
     orderLine INT NOT NULL,
     code VARCHAR(40) NOT NULL,
     PRIMARY KEY (orderNumber, orderLine, code)
+);
+
+-- Why a customer cancels
+CREATE TABLE CancellationReason (
+    id INT NOT NULL PRIMARY KEY,
+    description VARCHAR(100) NOT NULL
+);
+
+-- Refunds of cancelled orders and pre-orders (status 'A' approved, 'F' failed)
+CREATE TABLE Refund (
+    id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    orderNumber VARCHAR(20) NOT NULL,
+    comment VARCHAR(255) NULL,
+    chargeable BOOLEAN NOT NULL,
+    refundResult VARCHAR(500) NULL,
+    status CHAR(1) NOT NULL,
+    cancellationReasonID INT NULL,
+    creationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 -- Saved cards (the number encrypted)

@@ -298,6 +298,137 @@ BEGIN
     FROM VellevanOrder o WHERE o.orderNumber = orderNumber;
 END //
 
+-- Orders and pre-orders as the library loads them
+CREATE PROCEDURE VellevanOrderGet(orderNumber VARCHAR(20))
+BEGIN
+    SELECT o.*, b.companyName AS brandDisplayName FROM VellevanOrder o LEFT JOIN Brand b ON b.id = o.brandID
+    WHERE o.orderNumber = orderNumber;
+END //
+
+CREATE PROCEDURE VellevanOrderItemsGet(orderNumber VARCHAR(20))
+BEGIN
+    SELECT i.*, o.shipToFirstName, o.shipToLastName, o.shipToCountry
+    FROM VellevanOrderItem i JOIN VellevanOrder o ON o.orderNumber = i.orderNumber
+    WHERE i.orderNumber = orderNumber ORDER BY i.orderLine;
+END //
+
+CREATE PROCEDURE PreOrderGet(preOrderNumber VARCHAR(20))
+BEGIN
+    SELECT p.* FROM PreOrder p WHERE p.preOrderNumber = preOrderNumber;
+END //
+
+CREATE PROCEDURE PreOrderItemsGet(preOrderNumber VARCHAR(20))
+BEGIN
+    SELECT i.* FROM PreOrderItem i WHERE i.preOrderNumber = preOrderNumber ORDER BY i.itemLine;
+END //
+
+CREATE PROCEDURE GetUserProjectStore(projectPK INT)
+BEGIN
+    SELECT s.preorderDeadline FROM UserProjectStore s WHERE s.projectPK = projectPK;
+END //
+
+-- The account's orders and pre-orders, a row per item
+CREATE PROCEDURE AcctMgmt_GetAllOrders(accountID CHAR(36))
+BEGIN
+    SELECT o.orderNumber, FALSE AS isPreOrder, o.creationTimestamp, i.vellevanSku AS sku
+    FROM VellevanOrder o JOIN VellevanOrderItem i ON i.orderNumber = o.orderNumber WHERE o.accountID = accountID
+    UNION ALL
+    SELECT p.preOrderNumber, TRUE, p.creationTimestamp, i.sku
+    FROM PreOrder p JOIN PreOrderItem i ON i.preOrderNumber = p.preOrderNumber WHERE p.accountID = accountID;
+END //
+
+CREATE PROCEDURE AcctMgmt_GetCancellationReasons()
+BEGIN
+    SELECT r.id, r.description FROM CancellationReason r ORDER BY r.id;
+END //
+
+-- Cancelling an order
+CREATE PROCEDURE AcctMgmt_CancelOrderInfo(orderNumber VARCHAR(20))
+BEGIN
+    SELECT i.productDescription, i.orderQuantity FROM VellevanOrderItem i WHERE i.orderNumber = orderNumber ORDER BY i.orderLine;
+END //
+
+-- -1: no order lines to cancel; -255: already cancelled; 0: too late (out of production or over 30 minutes old); 1: it can be cancelled
+CREATE PROCEDURE AcctMgmt_OrderCancelCheck(orderNumber VARCHAR(20))
+BEGIN
+    SELECT CASE
+        WHEN NOT EXISTS (SELECT 1 FROM VellevanOrderItem i WHERE i.orderNumber = orderNumber) THEN -1
+        WHEN o.status IN (4, 210, 500) THEN -255
+        WHEN o.status NOT IN (0, 2, 5, 6, 7, 80, 100, 101, 102, 110, 111, 112) OR o.creationTimestamp < NOW() - INTERVAL 30 MINUTE THEN 0
+        ELSE 1 END AS result
+    FROM VellevanOrder o WHERE o.orderNumber = orderNumber;
+END //
+
+CREATE PROCEDURE AcctMgmt_OrderCancelFinalInfo(orderNumber VARCHAR(20))
+BEGIN
+    SELECT o.paymentResult, o.billToFirstName, COALESCE(i.projectTitle, '') AS projectTitle, o.orderTotal, o.emailAddress,
+        o.paymentGateway, o.ccNumber
+    FROM VellevanOrder o LEFT JOIN VellevanOrderItem i ON i.orderNumber = o.orderNumber AND i.orderLine = 0
+    WHERE o.orderNumber = orderNumber;
+END //
+
+-- Returns 0 when the order (and its pre-paid codes) are cancelled, 1 when there is no such order still open.
+CREATE PROCEDURE CSI_SetCancel(pOrderNumber VARCHAR(20), pComment VARCHAR(255), pChargeable BOOLEAN, pBeforePrinting INT,
+    pOverride BOOLEAN, pDoRefund BOOLEAN, pReasonID VARCHAR(10), pOtherReason VARCHAR(500))
+BEGIN
+    UPDATE VellevanOrder o SET o.status = 4, o.modificationTimestamp = NOW(), o.cancellationReasonID = pReasonID,
+        o.cancellationReason = pOtherReason
+    WHERE o.orderNumber = pOrderNumber AND o.status NOT IN (4, 210, 500);
+    SET @cancelled = ROW_COUNT();
+    UPDATE IDDOrder d SET d.orderStatus = 210, d.modificationTimestamp = NOW() WHERE d.orderNumber = pOrderNumber;
+    SELECT IF(@cancelled > 0, 0, 1) AS RETURN_VALUE;
+END //
+
+CREATE PROCEDURE CSI_SetTotalRefund(pOrderNumber VARCHAR(20), pComment VARCHAR(255), pChargeable BOOLEAN, pRefundResult VARCHAR(500),
+    pStatus CHAR(1), pCancellationReasonID VARCHAR(10))
+BEGIN
+    INSERT INTO Refund (orderNumber, comment, chargeable, refundResult, status, cancellationReasonID)
+    VALUES (pOrderNumber, pComment, pChargeable, pRefundResult, pStatus, pCancellationReasonID);
+END //
+
+CREATE PROCEDURE AcctMgmt_GetIDDOrderForCancel(orderNumber VARCHAR(20))
+BEGIN
+    SELECT d.creationTimestamp, d.orderStatus, d.amount, d.balance, d.expirationDate FROM IDDOrder d WHERE d.orderNumber = orderNumber;
+END //
+
+-- Cancelling a pre-order
+CREATE PROCEDURE AcctMgmt_CancelPreOrderInfo(preOrderNumber VARCHAR(20))
+BEGIN
+    SELECT IF(i.isPersonalizedSection, '1', '0') AS isPersonalizedSection, i.productDescription, i.itemQuantity
+    FROM PreOrderItem i WHERE i.preOrderNumber = preOrderNumber ORDER BY i.itemLine;
+END //
+
+-- The pre-order's status, with a row per open child pre-order ('' when it has none)
+CREATE PROCEDURE AcctMgmt_PreOrderCancelCheck(preOrderNumber VARCHAR(20))
+BEGIN
+    SELECT p.status, COALESCE(c.preOrderNumber, '') AS childPreOrder
+    FROM PreOrder p LEFT JOIN PreOrder c ON c.basePreOrderNumber = p.preOrderNumber AND c.status = 1
+    WHERE p.preOrderNumber = preOrderNumber;
+END //
+
+CREATE PROCEDURE AcctMgmt_PreOrderCancelFinalInfo(preOrderNumber VARCHAR(20))
+BEGIN
+    SELECT p.paymentResult, p.billToFirstName, COALESCE(p.projectTitle, '') AS projectTitle, p.preOrderTotal, p.emailAddress,
+        p.paymentGateway, p.giftCardAmount, p.promotionDiscount, p.ccNumber, p.basePreOrderNumber
+    FROM PreOrder p WHERE p.preOrderNumber = preOrderNumber;
+END //
+
+-- Returns 0 when the pre-order is cancelled, 1 when there is no such open pre-order.
+CREATE PROCEDURE CSI_SetPreOrderCancel(pOrderNumber VARCHAR(20), pComment VARCHAR(255), pOverride BOOLEAN, pDoRefund BOOLEAN,
+    pReasonID VARCHAR(10), pOtherReason VARCHAR(500))
+BEGIN
+    UPDATE PreOrder p SET p.status = 2, p.cancellationReasonID = pReasonID, p.cancellationReason = pOtherReason
+    WHERE p.preOrderNumber = pOrderNumber AND p.status = 1;
+    SELECT IF(ROW_COUNT() > 0, 0, 1) AS RETURN_VALUE;
+END //
+
+CREATE PROCEDURE CSI_SetPreOrderTotalRefund(pOrderNumber VARCHAR(20), pComment VARCHAR(255), pChargeable BOOLEAN, pRefundResult VARCHAR(500),
+    pStatus CHAR(1), pCancellationReasonID VARCHAR(10))
+BEGIN
+    INSERT INTO Refund (orderNumber, comment, chargeable, refundResult, status, cancellationReasonID)
+    VALUES (pOrderNumber, pComment, pChargeable, pRefundResult, pStatus, pCancellationReasonID);
+END //
+
 -- With firstTimeOnly, a code already recorded for the address is not recorded again.
 CREATE PROCEDURE CSI_AddUserCoupon(code VARCHAR(50), emailAddress VARCHAR(255), firstTimeOnly BOOLEAN)
 BEGIN

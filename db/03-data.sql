@@ -21,3 +21,10 @@ INSERT INTO Country (isoCode, name, sortOrder, freeTextState) VALUES
 INSERT INTO State (countryISOCode, code, name) VALUES
     ('US', 'CA', 'California'), ('US', 'NY', 'New York'), ('US', 'OR', 'Oregon'), ('US', 'TX', 'Texas'), ('US', 'WA', 'Washington'),
     ('CA', 'BC', 'British Columbia'), ('CA', 'ON', 'Ontario'), ('CA', 'QC', 'Quebec');
+
+INSERT INTO CancellationReason (id, description) VALUES
+    (1, 'I ordered the wrong product'),
+    (2, 'I want to change my order'),
+    (3, 'The price is too high'),
+    (4, 'It will not arrive in time'),
+    (7, 'Other');

@@ -13,9 +13,7 @@ namespace MyAccount
 	using System.Text.RegularExpressions;
 
 	using VellevanX.Core;
-	using VellevanX.Core.App_GlobalResources;
 	using VellevanX.Core.Helpers;
-	using VellevanX.Core.Drawing;
 	using VellevanX.Core.Objects;
 	using VellevanX.Core.Utility;
 

@@ -22,6 +22,14 @@ namespace MyAccount.Tests
                     ("@o", orderNumber), ("@l", line), ("@sku", skus[line]));
         }
 
+        /// <summary>How the order or pre-order was paid: its gateway, the gateway's answer to the charge and the total.</summary>
+        public static void Pay(string table, string number, string gateway, string paymentResult, double total, string email)
+        {
+            string key = table == "PreOrder" ? "preOrderNumber" : "orderNumber", totalColumn = table == "PreOrder" ? "preOrderTotal" : "orderTotal";
+            Site.Sql($"UPDATE {table} SET paymentGateway = @g, paymentResult = @r, {totalColumn} = @t, emailAddress = @e, billToFirstName = 'Ann' WHERE {key} = @n",
+                ("@g", gateway), ("@r", paymentResult), ("@t", total), ("@e", email), ("@n", number));
+        }
+
         public static void AddPreOrder(string accountID, string preOrderNumber, int items)
         {
             Site.Sql("INSERT INTO PreOrder (preOrderNumber, accountID, status, creationTimestamp, projectTitle) VALUES (@p, @a, 1, NOW(), 'Yearbook')",

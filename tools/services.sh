@@ -7,6 +7,7 @@ site_build() {
     mkdir -p "$ROOT/stubs/Kernel32/bin" &&
     cc -shared -fPIC -O2 -o "$ROOT/stubs/Kernel32/bin/libkernel32.so" "$ROOT/stubs/Kernel32/kernel32.c" &&
     dotnet build "$ROOT/stubs/SqlServerStandIn/SqlServerStandIn.csproj" -nologo -v q &&
+    dotnet build "$ROOT/stubs/ServiceStandIns/ServiceStandIns.csproj" -nologo -v q &&
     dotnet build "$ROOT/src/MyAccount.csproj" -nologo -v q
 }
 
@@ -45,6 +46,9 @@ db_start() {
 site_start() {
     db_start "$1" || return 1
     mkdir -p "$RUN/eventlog" "$RUN/nginx-tmp"
+    dotnet "$ROOT/stubs/ServiceStandIns/bin/Debug/net10.0/ServiceStandIns.dll" 8091 "$RUN/tax-cancellations.log" \
+        > "$RUN/service-standins.log" 2>&1 &
+    echo $! > "$RUN/service-standins.pid"
     export MONO_EVENTLOG_TYPE="local:$RUN/eventlog"
     LD_PRELOAD="$ROOT/stubs/Kernel32/bin/libkernel32.so" fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9000 \
         /logfile="$RUN/fastcgi.log" /loglevels=Standard > "$RUN/fastcgi.out" 2>&1 &
@@ -64,7 +68,7 @@ site_start() {
 }
 
 site_stop() {
-    for name in nginx fastcgi sqlserver-standin mariadb; do
+    for name in nginx fastcgi service-standins sqlserver-standin mariadb; do
         if [ -f "$RUN/$name.pid" ]; then
             kill "$(cat "$RUN/$name.pid")" 2>/dev/null
             rm -f "$RUN/$name.pid"

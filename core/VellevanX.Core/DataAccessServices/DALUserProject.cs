@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using VellevanX.Core.Helpers;
+using VellevanX.Core.Schemas.UserProject;
 
 namespace VellevanX.Core.DataAccessServices
 {
@@ -20,6 +23,13 @@ namespace VellevanX.Core.DataAccessServices
             bool reset = db.GetQueryRowCount("ResetAutoGenerateFlag", parameters) > 0;
             returnCode = reset ? ReturnCodes.RETCODE_SUCCESS : ReturnCodes.UNSPECIFIED_FAILURE;
             return reset;
+        }
+
+        /// <summary>The project's store, or null when the project has none.</summary>
+        public userProjectStore GetUserProjectStore(int? projectPK)
+        {
+            DataRow row = db.GetQueryDataRow("GetUserProjectStore", new List<SqlParameter> { DBHelper.NewParameter("@projectPK", (object)projectPK ?? DBNull.Value) });
+            return row == null ? null : new userProjectStore { preorderDeadline = (DateTime)row["preorderDeadline"] };
         }
     }
 }

@@ -23,6 +23,19 @@ namespace VellevanX.Core.Objects
             return AccountToken.Decrypt(tokenValue, Pilot.Access["TokenEncryptionKey"]);
         }
 
+        /// <summary>
+        /// Whether the token was issued to that installation (its id in any Guid format), and, with checkExpiration,
+        /// within the AccountSessionTimeoutInMin setting's minutes.
+        /// </summary>
+        public static bool IsValidToken(AccountToken token, string installationID, bool checkExpiration)
+        {
+            Guid tokenInstallation, requestInstallation;
+            if (token == null || !Guid.TryParse(token.token.installationID, out tokenInstallation)
+                || !Guid.TryParse(installationID, out requestInstallation) || tokenInstallation != requestInstallation)
+                return false;
+            return !checkExpiration || token.token.creationTimestamp.AddMinutes(int.Parse(Pilot.Access["AccountSessionTimeoutInMin"])) > DateTime.Now;
+        }
+
         /// <summary>A new encrypted token for the account, signed in now from the installation.</summary>
         internal static string NewEncryptedToken(string accountID, string installationID)
         {

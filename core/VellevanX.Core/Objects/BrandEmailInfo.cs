@@ -19,6 +19,17 @@ namespace VellevanX.Core.Objects
         public string FromEmail { get; set; }
         public string BCCEmail { get; set; }
 
+        /// <summary>The brand's info, or null when there is no such brand.</summary>
+        internal static BrandEmailInfo Get(int brandID)
+        {
+            DataRow row = LoadRow(brandID);
+            if (row == null)
+                return null;
+            BrandEmailInfo info = new BrandEmailInfo();
+            info.Fill(row);
+            return info;
+        }
+
         /// <summary>The brand's row, or null when there is no such brand.</summary>
         internal static DataRow LoadRow(int brandID)
         {
