@@ -12,13 +12,9 @@ namespace VellevanX.Core.Objects
     /// <summary>How an address is used: the values the pages pass as a mode.</summary>
     public enum AddressMethods { Shipping = 0, Billing = 1 }
 
-    /// <summary>An account's shipping address (table AccountAddress), or a billing address read into the same shape.</summary>
-    public class AccountAddress
+    /// <summary>The fields and columns that shipping and billing addresses share.</summary>
+    public abstract class PostalAddress
     {
-        public enum AddressType { Shipping, Billing }
-
-        private static readonly DBHelper db = new DBHelper("default");
-
         public long ID { get; set; }
         public string accountID { get; set; }
         public string Title { get; set; }
@@ -31,6 +27,45 @@ namespace VellevanX.Core.Objects
         public string ZipCode { get; set; }
         public string CountryISOCode { get; set; }
         public string Phone { get; set; }
+
+        internal void Fill(DataRow row)
+        {
+            ID = (int)row["id"];
+            accountID = (string)row["accountID"];
+            Title = row["title"] as string;
+            FirstName = row["firstName"] as string;
+            LastName = row["lastName"] as string;
+            Address = row["address"] as string;
+            Address2 = row["address2"] as string;
+            City = row["city"] as string;
+            State = row["state"] as string;
+            ZipCode = row["zipCode"] as string;
+            CountryISOCode = row["countryISOCode"] as string;
+            Phone = row["phone"] as string;
+        }
+
+        internal IEnumerable<SqlParameter> AddressParameters()
+        {
+            yield return DBHelper.NewParameter("@title", Title, true);
+            yield return DBHelper.NewParameter("@firstName", FirstName, true);
+            yield return DBHelper.NewParameter("@lastName", LastName, true);
+            yield return DBHelper.NewParameter("@address", Address, true);
+            yield return DBHelper.NewParameter("@address2", Address2, true);
+            yield return DBHelper.NewParameter("@city", City, true);
+            yield return DBHelper.NewParameter("@state", State, true);
+            yield return DBHelper.NewParameter("@zipCode", ZipCode, true);
+            yield return DBHelper.NewParameter("@countryISOCode", CountryISOCode, true);
+            yield return DBHelper.NewParameter("@phone", Phone, true);
+        }
+    }
+
+    /// <summary>An account's shipping address (table AccountAddress), or a billing address read into the same shape.</summary>
+    public class AccountAddress : PostalAddress
+    {
+        public enum AddressType { Shipping, Billing }
+
+        private static readonly DBHelper db = new DBHelper("default");
+
         public bool IsDefaultShipping { get; set; }
         public bool IsDefaultBilling { get; set; }
         public bool Billing { get; set; }
@@ -112,7 +147,7 @@ namespace VellevanX.Core.Objects
                 DBHelper.NewParameter("@isBilling", Billing),
                 DBHelper.NewParameter("@isDefault", IsDefaultShipping)
             };
-            parameters.AddRange(AddressParameters(Title, FirstName, LastName, Address, Address2, City, State, ZipCode, CountryISOCode, Phone));
+            parameters.AddRange(AddressParameters());
             int savedID = db.GetQueryScalar<int>("AccountAddressSave", parameters);
             if (savedID == 0)
                 return false;
@@ -127,37 +162,6 @@ namespace VellevanX.Core.Objects
                 return new BillingAddress().RemoveBillingAddressByID(accountID, id);
             List<SqlParameter> parameters = new List<SqlParameter> { DBHelper.NewParameter("@accountID", accountID), DBHelper.NewParameter("@addressID", (int)id) };
             return db.GetQueryRowCount("AccountAddressRemove", parameters) > 0;
-        }
-
-        internal void Fill(DataRow row)
-        {
-            ID = (int)row["id"];
-            accountID = (string)row["accountID"];
-            Title = row["title"] as string;
-            FirstName = row["firstName"] as string;
-            LastName = row["lastName"] as string;
-            Address = row["address"] as string;
-            Address2 = row["address2"] as string;
-            City = row["city"] as string;
-            State = row["state"] as string;
-            ZipCode = row["zipCode"] as string;
-            CountryISOCode = row["countryISOCode"] as string;
-            Phone = row["phone"] as string;
-        }
-
-        internal static IEnumerable<SqlParameter> AddressParameters(string title, string firstName, string lastName, string address,
-            string address2, string city, string state, string zipCode, string countryISOCode, string phone)
-        {
-            yield return DBHelper.NewParameter("@title", title, true);
-            yield return DBHelper.NewParameter("@firstName", firstName, true);
-            yield return DBHelper.NewParameter("@lastName", lastName, true);
-            yield return DBHelper.NewParameter("@address", address, true);
-            yield return DBHelper.NewParameter("@address2", address2, true);
-            yield return DBHelper.NewParameter("@city", city, true);
-            yield return DBHelper.NewParameter("@state", state, true);
-            yield return DBHelper.NewParameter("@zipCode", zipCode, true);
-            yield return DBHelper.NewParameter("@countryISOCode", countryISOCode, true);
-            yield return DBHelper.NewParameter("@phone", phone, true);
         }
     }
 }

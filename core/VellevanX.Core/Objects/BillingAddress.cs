@@ -7,22 +7,10 @@ using VellevanX.Core.Helpers;
 namespace VellevanX.Core.Objects
 {
     /// <summary>A billing address with its card (table BillingAddress): the number encrypted, a label such as xxxx-xxxx-xxxx-1111 to show.</summary>
-    public class BillingAddress
+    public class BillingAddress : PostalAddress
     {
         private static readonly DBHelper db = new DBHelper("default");
 
-        public long ID { get; set; }
-        public string accountID { get; set; }
-        public string Title { get; set; }
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
-        public string Address { get; set; }
-        public string Address2 { get; set; }
-        public string City { get; set; }
-        public string State { get; set; }
-        public string ZipCode { get; set; }
-        public string CountryISOCode { get; set; }
-        public string Phone { get; set; }
         public string CreditCardNumber { get; set; }
         public string CreditCardLabel { get; set; }
         public bool IsDefaultBilling { get; set; }
@@ -36,20 +24,7 @@ namespace VellevanX.Core.Objects
             DataRow row = db.GetQueryDataRow("BillingAddressGet", parameters);
             if (row == null)
                 return false;
-            AccountAddress address = new AccountAddress();
-            address.Fill(row);
-            ID = address.ID;
-            this.accountID = address.accountID;
-            Title = address.Title;
-            FirstName = address.FirstName;
-            LastName = address.LastName;
-            Address = address.Address;
-            Address2 = address.Address2;
-            City = address.City;
-            State = address.State;
-            ZipCode = address.ZipCode;
-            CountryISOCode = address.CountryISOCode;
-            Phone = address.Phone;
+            Fill(row);
             CreditCardLabel = row["creditCardLabel"] as string;
             ExpiresMonth = row["expiresMonth"] is DBNull ? (short)0 : (short)row["expiresMonth"];
             ExpiresYear = row["expiresYear"] is DBNull ? (short)0 : (short)row["expiresYear"];
@@ -70,7 +45,7 @@ namespace VellevanX.Core.Objects
                 DBHelper.NewParameter("@expiresYear", ExpiresYear),
                 DBHelper.NewParameter("@isDefault", IsDefaultBilling)
             };
-            parameters.AddRange(AccountAddress.AddressParameters(Title, FirstName, LastName, Address, Address2, City, State, ZipCode, CountryISOCode, Phone));
+            parameters.AddRange(AddressParameters());
             int savedID = db.GetQueryScalar<int>("BillingAddressSave", parameters);
             if (savedID == 0)
                 return false;
