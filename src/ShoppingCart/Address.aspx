@@ -48,7 +48,7 @@
         </div>
         <div id="btnOKDiv" runat="server">
             <img id="btnOK" runat="server" src="images/ok.jpg" alt="OK"
-                onclick="saveAddress(4, { shipping: true, billing: document.getElementById('checkBillingShipping').checked })" />
+                onclick="saveAddress(4, { shipping: true, billing: !!field('checkBillingShipping') &amp;&amp; field('checkBillingShipping').checked })" />
         </div>
         <div id="btnBackDiv" runat="server"><img id="btnBack" runat="server" src="images/back.jpg" alt="Back" onclick="history.back()" /></div>
     </form>
