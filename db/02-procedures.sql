@@ -183,11 +183,14 @@ BEGIN
             phone, creditCardNumber, creditCardLabel, expiresMonth, expiresYear);
         SET savedID = LAST_INSERT_ID();
     ELSE
-        -- An empty card number keeps the stored one.
+        -- An empty card number keeps the stored one; no label (an address saved without its card) keeps the stored
+        -- label and expiry.
         UPDATE BillingAddress b SET b.title = title, b.firstName = firstName, b.lastName = lastName, b.address = address,
             b.address2 = address2, b.city = city, b.state = state, b.zipCode = zipCode, b.countryISOCode = countryISOCode,
             b.phone = phone, b.creditCardNumber = COALESCE(NULLIF(creditCardNumber, ''), b.creditCardNumber),
-            b.creditCardLabel = creditCardLabel, b.expiresMonth = expiresMonth, b.expiresYear = expiresYear
+            b.expiresMonth = IF(creditCardLabel IS NULL, b.expiresMonth, expiresMonth),
+            b.expiresYear = IF(creditCardLabel IS NULL, b.expiresYear, expiresYear),
+            b.creditCardLabel = COALESCE(creditCardLabel, b.creditCardLabel)
         WHERE b.id = addressID AND b.accountID = accountID;
     END IF;
     IF EXISTS (SELECT 1 FROM BillingAddress b WHERE b.id = savedID AND b.accountID = accountID) THEN

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Microsoft.Playwright;
 using Xunit;
 
 namespace MyAccount.Tests
@@ -180,6 +181,60 @@ namespace MyAccount.Tests
                 Assert.Contains("Welcome! Get started by entering a shipping address.", await client.GetStringAsync(page + "&isFirst=1"));
                 Assert.Contains("<p id=\"ErrorMessage\">Invalid parameters.</p>", await client.GetStringAsync("ShoppingCart/Address.aspx?mode=0"));
             }
+        }
+
+        /// <summary>Fills Address.aspx (the query after installationID) in the browser, ticks the default box and saves with OK.</summary>
+        private static async Task SaveOnAddressPageAsync(IPage page, string query, string city, string card = null)
+        {
+            await page.GotoAsync("ShoppingCart/Address.aspx?installationID=0123456789abcdef0123456789abcdef&" + query);
+            await page.FillAsync("#Ecom_ShipTo_Postal_Name_First", "Bea");
+            await page.FillAsync("#Ecom_ShipTo_Postal_Name_Last", "Payer");
+            await page.FillAsync("#Ecom_ShipTo_Postal_Street_Line1", "3 Elm");
+            await page.FillAsync("#Ecom_ShipTo_Postal_City", city);
+            await page.FillAsync("#Ecom_ShipTo_Postal_PostalCode", "97301");
+            await page.SelectOptionAsync("#Ecom_ShipTo_Postal_StateProv", "Oregon");
+            if (card != null)
+            {
+                await page.FillAsync("#cardNumber", card);
+                await page.SelectOptionAsync("#expiresMonth", "5");
+                await page.SelectOptionAsync("#expiresYear", "2031");
+            }
+            await page.CheckAsync("#chkboxDefaultAddress");
+            string url = page.Url;
+            await page.ClickAsync("#btnOK");
+            await page.WaitForURLAsync(u => u != url); // the page goes back once the address is saved
+        }
+
+        [Fact]
+        public async Task TheAddressPageSavesBillingAddressesWithTheCardAndTheDefaultMarkInTheBrowser()
+        {
+            var (client, email, token) = await Accounts.NewSignedInAsync();
+            client.Dispose();
+            using var playwright = await Playwright.CreateAsync();
+            await using var browser = await playwright.Chromium.LaunchAsync(new() { ExecutablePath = "/usr/lib/chromium/chromium" });
+            var context = await browser.NewContextAsync(new() { BaseURL = Site.BaseUrl });
+            await context.AddCookiesAsync(new[] { new Cookie { Name = "tokenData", Value = token, Url = Site.BaseUrl } });
+            var page = await context.NewPageAsync();
+            string Stored(string column, string id) => Site.Sql($"SELECT {column} FROM BillingAddress WHERE id = @id", ("@id", id))?.ToString();
+
+            await SaveOnAddressPageAsync(page, "mode=1&isFirst=1", "Salem", "4111111111111111");
+            string first = Site.Sql("SELECT b.id FROM BillingAddress b JOIN Account a ON a.id = b.accountID WHERE a.emailAddress = @e", ("@e", email)).ToString();
+            Assert.Equal("xxxx-xxxx-xxxx-1111", Stored("creditCardLabel", first));
+            Assert.DoesNotContain("4111", Stored("creditCardNumber", first));
+
+            await SaveOnAddressPageAsync(page, "mode=1", "Bend");
+            await page.GotoAsync("BillingPanel.aspx");
+            Assert.Matches("Bea Payer Card: .*Bend.*Bea Payer Card: xxxx-xxxx-xxxx-1111 .*Salem", Text(await page.ContentAsync()));
+
+            string number = Stored("creditCardNumber", first);
+            await SaveOnAddressPageAsync(page, "mode=1&id=" + first, "Portland");
+            Assert.Equal(("Portland", number, "xxxx-xxxx-xxxx-1111", "5", "2031"), (Stored("city", first), Stored("creditCardNumber", first),
+                Stored("creditCardLabel", first), Stored("expiresMonth", first), Stored("expiresYear", first)));
+            Assert.Equal(first, Site.Sql("SELECT d.accountAddressID FROM AccountDefaultBillingAddress d JOIN Account a ON a.id = d.accountID WHERE a.emailAddress = @e", ("@e", email)).ToString());
+
+            await SaveOnAddressPageAsync(page, "mode=0", "Eugene");
+            Assert.Equal("1 0 1", Site.Sql("SELECT CONCAT_WS(' ', a.isShipping, a.isBilling, d.accountID IS NOT NULL) FROM AccountAddress a " +
+                "JOIN Account c ON c.id = a.accountID LEFT JOIN AccountDefaultShippingAddress d ON d.accountAddressID = a.id WHERE c.emailAddress = @e", ("@e", email)));
         }
 
         [Fact]

@@ -47,8 +47,7 @@
             </label>
         </div>
         <div id="btnOKDiv" runat="server">
-            <img id="btnOK" runat="server" src="images/ok.jpg" alt="OK"
-                onclick="saveAddress(4, { shipping: true, billing: !!field('checkBillingShipping') &amp;&amp; field('checkBillingShipping').checked })" />
+            <img id="btnOK" runat="server" src="images/ok.jpg" alt="OK" onclick="saveAccountAddress()" />
         </div>
         <div id="btnBackDiv" runat="server"><img id="btnBack" runat="server" src="images/back.jpg" alt="Back" onclick="history.back()" /></div>
     </form>

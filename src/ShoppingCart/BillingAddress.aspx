@@ -47,7 +47,7 @@
         </div>
         <div id="btnOKDiv" runat="server">
             <img id="btnOK" runat="server" src="images/ok.jpg" alt="OK"
-                onclick="saveAddress(2, { card: field('cardNumber').value, expiresMonth: field('expiresMonth').value, expiresYear: field('expiresYear').value })" />
+                onclick="saveAddress(2, cardFields())" />
         </div>
         <div id="btnBackDiv" runat="server"><img id="btnBack" runat="server" src="images/back.jpg" alt="Back" onclick="history.back()" /></div>
     </form>

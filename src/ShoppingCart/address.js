@@ -2,6 +2,19 @@
 // sends the form to OrderHelper.aspx (ID=4 for an account address, ID=2 for a billing address) and shows its answer.
 function field(id) { return document.getElementById(id); }
 
+function cardFields() {
+    return { card: field("cardNumber").value, expiresMonth: field("expiresMonth").value, expiresYear: field("expiresYear").value };
+}
+
+// Address.aspx's OK: with the card fields shown (a first billing address), a billing address with its card (ID=2);
+// else an account address of the page's mode (0 shipping, else billing), and of the other use too where the box says so.
+function saveAccountAddress() {
+    if (field("cardNumber")) return saveAddress(2, cardFields());
+    var billing = Number(new URLSearchParams(location.search).get("mode")) !== 0;
+    var both = !!field("checkBillingShipping") && field("checkBillingShipping").checked;
+    saveAddress(4, { shipping: !billing || both, billing: billing || both });
+}
+
 function loadStates() {
     fetch("OrderHelper.aspx?ID=3&country=" + encodeURIComponent(field("ddlCountry").value))
         .then(function (response) { return response.text(); })

@@ -123,7 +123,7 @@ namespace VellevanX.Core.Objects
 
         /// <summary>
         /// Saves the address, new or existing (ID), as the mode (AddressMethods) says: a shipping address, or a billing
-        /// address without a card. False for an existing address of another account.
+        /// address that keeps its stored card. False for an existing address of another account.
         /// </summary>
         public bool SaveAccountAddress(bool create, int editingMode)
         {

@@ -32,7 +32,10 @@ namespace VellevanX.Core.Objects
             return true;
         }
 
-        /// <summary>Saves the address, new or existing (ID); an empty card number keeps the stored card. False for another account's address.</summary>
+        /// <summary>
+        /// Saves the address, new or existing (ID); an empty card number keeps the stored number, and no label (null) the
+        /// stored label and expiry. False for another account's address.
+        /// </summary>
         public bool SaveBillingAddress(bool create)
         {
             List<SqlParameter> parameters = new List<SqlParameter>
