@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -108,6 +109,8 @@ namespace MyAccount.Tests
                 Assert.Contains("1 Completions", html);
                 Assert.Contains("earned <strong>$25.00</strong>", html);
                 Assert.Contains("balance is <strong>$15.00</strong>", html);
+                string invite = Regex.Match(html, "href='(/MyAccount/InviteFriends.aspx[^']+)'>Invite more people").Groups[1].Value;
+                Assert.Contains("value=\"Ann\"", await client.GetStringAsync(invite));
             }
         }
 
