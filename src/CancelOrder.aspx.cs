@@ -98,6 +98,7 @@ namespace MyAccount
 				{
 					errorMsg = "There was a problem retrieving your order information (code -2). Please contact support.";
 					Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+					return;
 				}
 
 				List<SqlParameter> parameters = new List<SqlParameter>();
@@ -109,6 +110,7 @@ namespace MyAccount
 				errorMsg = "There was a problem retrieving your order information (code -2). Please contact support.";
 				Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", errorMsg, ex);
 				Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+				return;
 			}
 
 			if (string.IsNullOrWhiteSpace(ProductDescription.Text))
@@ -168,7 +170,7 @@ namespace MyAccount
 		{
 			ReasonMsg.Visible = false;
 
-			if (Response.IsRequestBeingRedirected) return;
+			if (Response.IsRequestBeingRedirected || !isAuthenticated) return;
 
 			if (!IsValid) return;
 

@@ -45,6 +45,7 @@ namespace MyAccount
                 {
                     Response.Redirect(Pilot.Access["LoginURL"] + "?LoginType=CancelPreOrder&preOrderNumber=" +
                         Request.QueryString["preOrderNumber"], false);
+                    return;
                 }
             }
             catch (Exception ex)
@@ -68,6 +69,7 @@ namespace MyAccount
                     {
                         errorMsg = "There was a problem retrieving your pre order information (code -2). Please contact support.";
                         Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+                        return;
                     }
 
                     DALUserProject service = new DALUserProject();
@@ -86,6 +88,7 @@ namespace MyAccount
                     errorMsg = "There was a problem retrieving your pre-order information (code -2). Please contact support.";
                     Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", errorMsg, ex);
                     Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+                    return;
                 }
 
                 // change label if personalizedsection.
@@ -141,6 +144,7 @@ namespace MyAccount
                 errorMsg = "There was a problem retrieving your pre-order information (code -1). Please contact support.";
                 Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", errorMsg, ex);
                 Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+                return false;
             }
 
             if (status == (int)UserProjectStorePreOrder.PreOrderStatus.ChildCanceled)
@@ -168,6 +172,8 @@ namespace MyAccount
             bool isRefundSub = false;
             bool isRecordSub = false;
             ReasonMsg.Visible = false;
+
+            if (Response.IsRequestBeingRedirected || !isAuthenticated) return;
 
             if (!Page.IsValid)
             {
@@ -205,6 +211,7 @@ namespace MyAccount
                 errorMsg = "There was a problem retrieving your pre-order information (code -4). Please contact support.";
                 Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", errorMsg, ex);
                 Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+                return;
             }
 
             paymentResult = (string)(row["paymentResult"]);
@@ -243,6 +250,7 @@ namespace MyAccount
                 Logger.SystemEventLog.WriteException(
                     "Vellevan Server, Version 0.1.0",
                     errorMsg, ex);
+                return;
             }
 
             if (result != 0)
@@ -307,7 +315,7 @@ namespace MyAccount
             else
             {
                 string refundResult;
-                isRefundSuccess = ReversePayment(paymentGateway, paymentResult, ccNumber, out isRecordSub, out refundResult);
+                isRefundSuccess = ReversePayment(paymentGateway, paymentResult, ccNumber, orderTotal, out isRecordSub, out refundResult);
 
                 isRecordSub = RecordRefund(refundResult, isRecordSub);
             }
@@ -319,9 +327,9 @@ namespace MyAccount
                 {
                     bool isX;
                     string refundX;
-                    isRefundSuccess = ReversePayment(paymentGateway, poItem.PersonalizedPaymentResult, ccNumber, out isX, out refundX);
+                    isRefundSuccess &= ReversePayment(paymentGateway, poItem.PersonalizedPaymentResult, ccNumber, poItem.PersonalizedPrice, out isX, out refundX);
 
-                    isRecordSub = RecordRefund(refundX, isX);
+                    isRecordSub &= RecordRefund(refundX, isX);
                 }
             }
 
@@ -330,9 +338,9 @@ namespace MyAccount
             {
                 bool isY;
                 string refundY;
-                isY = ReversePayment(paymentGateway, originalPreOrder.CoverStampPaymentResult, ccNumber, out isY, out refundY);
+                isRefundSuccess &= ReversePayment(paymentGateway, originalPreOrder.CoverStampPaymentResult, ccNumber, originalPreOrder.CoverStampPrice.Value, out isY, out refundY);
 
-                isRecordSub = RecordRefund(refundY, isY);
+                isRecordSub &= RecordRefund(refundY, isY);
             }
 
             return (isRefundSuccess && isRecordSub);
@@ -347,7 +355,7 @@ namespace MyAccount
                 queryParameters.Add(new SqlParameter("@pComment", "User-submitted cancelation."));
                 queryParameters.Add(new SqlParameter("@pChargeable", false) { SqlDbType = SqlDbType.Bit });
                 queryParameters.Add(new SqlParameter("@pRefundResult", refundResult));
-                queryParameters.Add(new SqlParameter("@pStatus", isRefundSuccess ? 'A' : 'F'));
+                queryParameters.Add(new SqlParameter("@pStatus", isRefundSuccess ? "A" : "F"));
                 queryParameters.Add(new SqlParameter("@pCancellationReasonID", rblReason.SelectedValue));
                 dbHelper.GetQueryRowCount("CSI_SetPreOrderTotalRefund",
                     queryParameters, 60, null, null);
@@ -365,7 +373,7 @@ namespace MyAccount
             }
         }
 
-        protected bool ReversePayment(string paymentGateway, string paymentResult, string ccNumber, out bool isRefundSuccess, out string refundResult)
+        protected bool ReversePayment(string paymentGateway, string paymentResult, string ccNumber, float amount, out bool isRefundSuccess, out string refundResult)
         {
             isRefundSuccess = false;
             refundResult = string.Empty;
@@ -395,7 +403,7 @@ namespace MyAccount
                             break; // load a default bridge as a fallback
                     }
 
-                    bridge.MakeOneTimeRefund(transactionId, (short)ProductType.Yearbook, Convert.ToDouble(orderTotal), ccNumber);
+                    bridge.MakeOneTimeRefund(transactionId, (short)ProductType.Yearbook, Convert.ToDouble(amount), ccNumber);
                     refundResult = bridge.ResponseMessage;
                     isRefundSuccess = refundResult.StartsWith("Approved:");
                 }

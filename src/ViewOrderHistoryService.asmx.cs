@@ -26,6 +26,7 @@ namespace MyAccount
 
 		protected VellevanX.Core.Helpers.DBHelper dbHelper = new VellevanX.Core.Helpers.DBHelper("VellevanX", "default");
 		protected VellevanX.Core.Objects.VellevanOrder originalOrder = null;
+		private AccountToken token = null;
 
 		protected void Page_Load(object sender, EventArgs e)
 		{
@@ -47,7 +48,7 @@ namespace MyAccount
 				//Get the security token from my account (the token contains the account id)
 				if (Request.QueryString["token"] != null)
 				{
-					AccountToken token = Account.GetDecryptedToken(Request.QueryString["token"]);
+					token = Account.GetDecryptedToken(Request.QueryString["token"]);
 
 					if (Account.IsValidToken(token, installationID, false))
 					{
@@ -86,10 +87,12 @@ namespace MyAccount
 			try
 			{
 				originalOrder = new VellevanX.Core.Objects.VellevanOrder();
-				if (!originalOrder.GetOrder(orderNumber))
+				// Only an order of the token's account is cancelled here.
+				if (!originalOrder.GetOrder(orderNumber) || originalOrder.AccountID != new Guid(token.token.accountID))
 				{
 					string message = "There was a problem retrieving your order information (code -2). Please contact support.";
 					Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(message), false);
+					return;
 				}
 			}
 			catch (Exception ex)
@@ -97,6 +100,7 @@ namespace MyAccount
 				string errorMsg = "There was a problem retrieving your order information (code -2). Please contact support.";
 				VellevanX.Core.Logger.Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", errorMsg, ex);
 				Response.Redirect("ErrorPage.aspx?msg=" + HttpUtility.HtmlAttributeEncode(errorMsg), false);
+				return;
 			}
 
 			// retrieving order data from database
@@ -236,7 +240,7 @@ namespace MyAccount
 					sqlParameters.Add(new SqlParameter("@pComment", "User-submitted cancelation."));
 					sqlParameters.Add(new SqlParameter("@pChargeable", false) { SqlDbType = SqlDbType.Bit });
 					sqlParameters.Add(new SqlParameter("@pRefundResult", refundResult));
-					sqlParameters.Add(new SqlParameter("@pStatus", success ? 'A' : 'F'));
+					sqlParameters.Add(new SqlParameter("@pStatus", success ? "A" : "F"));
 					sqlParameters.Add(new SqlParameter("@pCancellationReasonID", "7"));
 
 					dbHelper.GetQueryRowCount("CSI_SetTotalRefund", sqlParameters);
@@ -318,7 +322,7 @@ namespace MyAccount
 
 			if (rows == 0)
 			{
-				returnMessage(false, "Order number " + orderNumber + " is not eligible for cancellation.");
+				returnMessage(false, "Order number " + HttpUtility.HtmlEncode(orderNumber) + " is not eligible for cancellation.");
 				return false;
 			}
 
@@ -329,7 +333,7 @@ namespace MyAccount
 		{
 			var json = "{" +
 				"\"success\":" + success.ToString(CultureInfo.InvariantCulture).ToLowerInvariant() + ", " +
-				"\"message\":\"" + message + "\"" +
+				"\"message\":\"" + HttpUtility.JavaScriptStringEncode(message) + "\"" +
 				"}";
 
 			returnJSON(json);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -18,7 +19,12 @@ namespace MyAccount.Tests
             return await response.Content.ReadAsStringAsync();
         }
 
-        private static string Refund(string number) => (string)Site.Sql("SELECT CONCAT(status, ' ', refundResult) FROM Refund WHERE orderNumber = @n", ("@n", number));
+        private static string Refund(string number) => (string)Site.Sql("SELECT GROUP_CONCAT(CONCAT(status, ' ', refundResult) ORDER BY id SEPARATOR ' | ') FROM Refund WHERE orderNumber = @n", ("@n", number));
+
+        /// <summary>A finalized personalized section of the pre-order, paid apart at its price.</summary>
+        private static void AddFinalizedSection(string preOrder, double price, string paymentResult) =>
+            Site.Sql("INSERT INTO PreOrderItem (preOrderNumber, itemLine, productDescription, itemQuantity, isPersonalizedSection, personalizedPrice, personalizedPaymentResult, finalizedDate) " +
+                "VALUES (@p, 9, 'Personalized section', 1, 1, @price, @r, NOW())", ("@p", preOrder), ("@price", price), ("@r", paymentResult));
 
         [Fact]
         public async Task CancelOrderCancelsAnOrderInTimeRefundsItAndQueuesTheEmail()
@@ -32,6 +38,9 @@ namespace MyAccount.Tests
                 string url = $"CancelOrder.aspx?orderNumber={order}&token={WebUtility.UrlEncode(token)}";
 
                 Assert.Contains("Please tell us your reason.", await SubmitAsync(client, url, "btnCancel", "7"));
+                using var anonymous = Site.NewClient();
+                await Site.PostBackAsync(anonymous, url, await client.GetStringAsync(url), "btnCancel", new Dictionary<string, string> { ["rblReason"] = "3" });
+                Assert.Equal((short)0, Site.Sql("SELECT status FROM VellevanOrder WHERE orderNumber = @o", ("@o", order)));
                 string html = await SubmitAsync(client, url, "btnCancel", "3");
                 Assert.Contains("Your order has been cancelled.", html);
                 Assert.Contains("Your payment will be refunded.", html);
@@ -69,11 +78,19 @@ namespace MyAccount.Tests
                     Orders.AddPreOrder(account, preOrder, 1);
                     Orders.Pay("PreOrder", preOrder, gateway, result, 49.5, email);
                     Site.Sql("UPDATE PreOrder SET usesTaxService = 1 WHERE preOrderNumber = @p", ("@p", preOrder));
+                    if (gateway == "WF")
+                    {
+                        // The finalized section and the cover stamp are refunded at their own prices.
+                        AddFinalizedSection(preOrder, 12, "Approved: TXNSEC111");
+                        Site.Sql("UPDATE PreOrder SET coverStampPrice = 5, coverStampPaymentResult = 'Approved: TXNCOV111' WHERE preOrderNumber = @p", ("@p", preOrder));
+                    }
                     string html = await SubmitAsync(client, $"CancelPreOrder.aspx?preOrderNumber={preOrder}&token={WebUtility.UrlEncode(token)}", "Button1", "2");
                     Assert.Contains("Your Pre-Order has been cancelled.", html);
                     Assert.Equal((short)2, Site.Sql("SELECT status FROM PreOrder WHERE preOrderNumber = @p", ("@p", preOrder)));
                     Assert.Contains($"A Approved: ", Refund(preOrder));
                     Assert.Contains(merchant, Refund(preOrder));
+                    if (gateway == "WF")
+                        Assert.Matches(@"^A Approved: \w+ \(AuthorizeNet, TXNAAA111, 49\.50\) \| A Approved: \w+ \(AuthorizeNet, TXNSEC111, 12\.00\) \| A Approved: \w+ \(AuthorizeNet, TXNCOV111, 5\.00\)$", Refund(preOrder));
                     Assert.Contains($"CANCEL {preOrder} 49.50", File.ReadAllText(Path.Combine(Site.RunFolder, "tax-cancellations.log")));
                     Assert.Contains(preOrder, (string)Site.Sql("SELECT bodyText FROM EmailQueue WHERE toAddresses = @e AND bodyText LIKE CONCAT('%', @p, '%')", ("@e", email), ("@p", preOrder)));
                 }
@@ -89,9 +106,12 @@ namespace MyAccount.Tests
                 string account = Orders.AccountID(email), declined = Orders.NewNumber("Q"), parent = Orders.NewNumber("Q"), child = Orders.NewNumber("Q");
                 Orders.AddPreOrder(account, declined, 1);
                 Orders.Pay("PreOrder", declined, "WF", "Approved: bad-id!", 49.5, email);
+                // The section's refund goes through; the pre-order's own was declined all the same.
+                AddFinalizedSection(declined, 12, "Approved: TXNSEC222");
                 string html = await SubmitAsync(client, $"CancelPreOrder.aspx?preOrderNumber={declined}&token=x", "Button1", "2");
                 Assert.Contains("we could not refund it", html);
                 Assert.StartsWith("F Declined: ", Refund(declined));
+                Assert.Contains("A Approved: ", Refund(declined));
 
                 Orders.AddPreOrder(account, parent, 1);
                 Orders.AddPreOrder(account, child, 1);
@@ -99,6 +119,37 @@ namespace MyAccount.Tests
                 html = await client.GetStringAsync($"CancelPreOrder.aspx?preOrderNumber={parent}&token=x");
                 Assert.Contains($"Please cancel these pre-orders first:<br/><a href=\"http://127.0.0.1:8080/CancelPreOrder.aspx?preOrderNumber={child}&token=x\">{child}</a>", html);
                 Assert.DoesNotContain("Button1", html);
+            }
+        }
+
+        [Fact]
+        public async Task CancelPreOrderCancelsNothingWithoutASignInOrWhenTheCancelFails()
+        {
+            var (client, email, token) = await Accounts.NewSignedInAsync();
+            using (client)
+            {
+                string account = Orders.AccountID(email), preOrder = Orders.NewNumber("Q");
+                Orders.AddPreOrder(account, preOrder, 1);
+                Orders.Pay("PreOrder", preOrder, "WF", "Approved: TXNAAA333", 49.5, email);
+                string url = $"CancelPreOrder.aspx?preOrderNumber={preOrder}&token=x";
+                string form = await client.GetStringAsync(url);
+
+                using var anonymous = Site.NewClient();
+                var response = await Site.PostBackAsync(anonymous, url, form, "Button1", new Dictionary<string, string> { ["rblReason"] = "2" });
+                Assert.StartsWith("http://127.0.0.1:8080/UserLogin.aspx?LoginType=CancelPreOrder", response.Headers.Location.ToString());
+                Assert.Equal((short)1, Site.Sql("SELECT status FROM PreOrder WHERE preOrderNumber = @p", ("@p", preOrder)));
+
+                Site.Sql("CREATE TRIGGER PreOrderCancelFails BEFORE UPDATE ON PreOrder FOR EACH ROW SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'no cancel'");
+                try
+                {
+                    string html = await (await Site.PostBackAsync(client, url, form, "Button1", new Dictionary<string, string> { ["rblReason"] = "2" })).Content.ReadAsStringAsync();
+                    Assert.Contains("we could not cancel your pre-order", html);
+                    Assert.Null(Site.Sql("SELECT refundResult FROM Refund WHERE orderNumber = @p", ("@p", preOrder)));
+                }
+                finally
+                {
+                    Site.Sql("DROP TRIGGER PreOrderCancelFails");
+                }
             }
         }
 
@@ -132,6 +183,19 @@ namespace MyAccount.Tests
                 Assert.Contains(c.Message, answer.GetProperty("message").GetString());
                 Assert.Equal(c.Message.StartsWith("Order number"), answer.GetProperty("success").GetBoolean());
             }
+            // Another account's order stays as it is.
+            string others = Orders.NewNumber("I"), otherAccount = Guid.NewGuid().ToString();
+            Orders.Add(otherAccount, others, 0, 2880, null, "GC-25");
+            Orders.Pay("VellevanOrder", others, "VS", "Approved: TXNIDD002", 25, email);
+            Orders.AddIDD(otherAccount, others, 0, 1, 2, null, "code2");
+            Site.Sql("UPDATE IDDOrder SET amount = 25, balance = 25 WHERE orderNumber = @o", ("@o", others));
+            var refused = await client.GetAsync($"ViewOrderHistoryService.asmx?orderNumber={others}&action=cancel&token={WebUtility.UrlEncode(token)}&installationID={installation}");
+            Assert.StartsWith("/ErrorPage.aspx?msg=", refused.Headers.Location.ToString());
+            Assert.Equal((short)1, Site.Sql("SELECT orderStatus FROM IDDOrder WHERE orderNumber = @o", ("@o", others)));
+            Assert.Null(Site.Sql("SELECT refundResult FROM Refund WHERE orderNumber = @o", ("@o", others)));
+            // A mistyped number comes back in the message, in JSON that parses.
+            Assert.Equal("Order number 12&quot;3\\4 is not eligible for cancellation.", (await CancelAsync("12\"3\\4", token)).GetProperty("message").GetString());
+
             string cancelled = new List<string>(cases.Keys)[0];
             Assert.Equal((short)210, Site.Sql("SELECT orderStatus FROM IDDOrder WHERE orderNumber = @o", ("@o", cancelled)));
             Assert.StartsWith("A Approved: ", Refund(cancelled));

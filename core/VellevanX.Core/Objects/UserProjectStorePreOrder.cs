@@ -127,9 +127,9 @@ namespace VellevanX.Core.Objects
             if (!(PreOrderTotal < 0.009 || paymentResult.StartsWith("Vellevan")))
                 refunded &= RefundAndRecord(paymentResult, ccNumber, PreOrderTotal, cancellationReasonID);
             foreach (UserProjectStorePreOrderItem item in PreOrderItems.Where(i => i.FinalizedDate.HasValue && i.PersonalizedPrice > 0))
-                refunded &= RefundAndRecord(item.PersonalizedPaymentResult, ccNumber, PreOrderTotal, cancellationReasonID);
+                refunded &= RefundAndRecord(item.PersonalizedPaymentResult, ccNumber, item.PersonalizedPrice, cancellationReasonID);
             if (CoverStampPrice > 0)
-                refunded &= RefundAndRecord(CoverStampPaymentResult, ccNumber, PreOrderTotal, cancellationReasonID);
+                refunded &= RefundAndRecord(CoverStampPaymentResult, ccNumber, CoverStampPrice.Value, cancellationReasonID);
             if (UseTaxService())
                 CancelTax();
             return new ServiceResult
