@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using VellevanX.Core.DBContext;
@@ -17,6 +18,17 @@ namespace MyAccount
 
         public string wwwSiteAddress { get { return Pilot.Access["WwwSiteAddress"]; } }
         public string Company { get { return Pilot.Access["CompanyName"]; } }
+
+        /// <summary>
+        /// Whether a sign-in's redirect target stays on this site: a path on it, or an absolute URL on the request's
+        /// own host. A backslash or a control character is refused, as a browser may read it as another host.
+        /// </summary>
+        public static bool IsOwnSiteUrl(HttpRequest request, string url)
+        {
+            Uri target;
+            return url != null && !Regex.IsMatch(url, @"[\\\x00-\x1f]")
+                && Uri.TryCreate(request.Url, url, out target) && target.Host == request.Url.Host;
+        }
 
         protected bool Authenticate(int? timeoutMinutes = null)
         {

@@ -72,12 +72,19 @@ namespace MyAccount
                         ddlGender.SelectedIndex = ddlGender.Items.IndexOf(ddlGender.Items.FindByValue(account.genderID.ToString()));
                     }
                     dtpBirthday.Date = account.birthday;
-                    // Child birthdays are added in the order the collection yields them, while
-                    // saving matches them by childIndex.
-                    foreach (var birthday in account.Childs.Select(c => c.birthday))
+                    // Child birthdays are added in childIndex order, the order in which saving
+                    // matches them.
+                    foreach (var birthday in account.Childs.OrderBy(c => c.childIndex).Select(c => c.birthday))
                     {
                         dtlChildren.Add(birthday);
                     }
+                    cblProducts.Items.FindByValue("0").Selected = account.doesLikeBook == true;
+                    cblProducts.Items.FindByValue("1").Selected = account.doesLikeCard == true;
+                    cblProducts.Items.FindByValue("2").Selected = account.doesLikeCalendar == true;
+                    cblProducts.Items.FindByValue("3").Selected = account.doesLikePanel == true;
+                    cblProducts.Items.FindByValue("4").Selected = account.doesLikePrint == true;
+                    cblProducts.Items.FindByValue("5").Selected = account.doesLikePoster == true;
+                    cblProducts.Items.FindByValue("6").Selected = account.doesLikeCanvas == true;
                     
                 }
             }

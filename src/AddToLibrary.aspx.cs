@@ -4,7 +4,7 @@ using VellevanX.Core.DataAccessServices;
 
 namespace MyAccount
 {
-    public class AddToLibrary : System.Web.UI.Page
+    public class AddToLibrary : AccountPageBase
     {
         protected DALUserProject dalUserProject = new DALUserProject();
 
@@ -22,6 +22,14 @@ namespace MyAccount
             {
                 userID = Request.QueryString["userID"]; if (string.IsNullOrEmpty(userID)) throw new Exception("Missing userID");
                 clientID = Request.QueryString["clientID"]; if (string.IsNullOrEmpty(clientID)) throw new Exception("Missing clientID");
+
+                // Only the signed-in user's own project is changed; a visitor signs in first and comes back.
+                if (!Authenticate())
+                {
+                    Response.Redirect(VellevanX.Core.Utility.Pilot.Access["LoginURL"] + "?path=" + System.Web.HttpUtility.UrlEncode(Request.Url.AbsoluteUri), false);
+                    return;
+                }
+                if (!string.Equals(userID, accountToken.token.accountID, StringComparison.OrdinalIgnoreCase)) throw new Exception("userID is not the signed-in account");
 
                 ReturnCodes returnCode = ReturnCodes.RETCODE_UNKNOWN;
                 dalUserProject.ResetAutoGenerateFlag(userID, clientID, out returnCode);

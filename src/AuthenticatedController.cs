@@ -1,4 +1,5 @@
 using VellevanX.Core.Objects;
+using System.Net;
 using System.Web;
 using System.Web.Http;
 
@@ -23,6 +24,6 @@ namespace MyAccount
 						return null;
 				}
 
-				public string AccountID { get { return mAccountToken.token.accountID; } }
+				public string AccountID { get { if (mAccountToken == null) throw new HttpResponseException(HttpStatusCode.Unauthorized); return mAccountToken.token.accountID; } }
 		}
 }

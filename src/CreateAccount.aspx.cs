@@ -28,7 +28,7 @@ namespace MyAccount
                 loginAccountLink.NavigateUrl += "&path=" + System.Web.HttpUtility.UrlEncode(Request.QueryString["path"]);
             }
 
-            if (Request.QueryString["installationID"] != null && Request.QueryString["path"] != string.Empty)
+            if (Request.QueryString["installationID"] != null && Request.QueryString["installationID"] != string.Empty)
             {
                 loginAccountLink.NavigateUrl += "&installationID=" + Request.QueryString["installationID"];
             }
@@ -92,7 +92,7 @@ namespace MyAccount
                     string installationID = (Request.Params["installationID"] != null) ?
                         Request.Params["installationID"] : Guid.NewGuid().ToString("N");
 
-                    if (!dataAccess.AccountWebLogin(txtEmailAddress.Text, txtPassword.Text, installationID, ref customer, ref token))
+                    if (!dataAccess.AccountWebLogin(txtEmailAddress.Text.Trim(), txtPassword.Text.Trim(), installationID, ref customer, ref token))
                     {
                         throw new Exception();
                     }
@@ -102,6 +102,8 @@ namespace MyAccount
                     switch (Request.QueryString["LoginType"])
                     {
                         case "Order":
+                            if (!AccountPageBase.IsOwnSiteUrl(Request, HttpUtility.UrlDecode(Request.QueryString["path"])))
+                                goto default; // which refuses a path off this site
                             Response.Redirect(HttpUtility.UrlDecode(Request.QueryString["path"]) +
                                 "&token=" + escapedToken, false);
                             System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -135,7 +137,7 @@ namespace MyAccount
                             break;
                         default:
                             string path = Request.QueryString["path"];
-                            if (path != null && path != string.Empty)
+                            if (path != null && path != string.Empty && AccountPageBase.IsOwnSiteUrl(Request, HttpUtility.UrlDecode(path)))
                             {
                                 Response.Redirect(HttpUtility.UrlDecode(path) + "&token=" + escapedToken, false);
                                 System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();

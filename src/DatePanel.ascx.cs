@@ -88,7 +88,7 @@ namespace MyAccount
 		{
 			list.Items.Add(new ListItem("Year", ""));
 
-			for (int Year = 2015; Year >= 1900; Year--)
+			for (int Year = DateTime.Today.Year; Year >= 1900; Year--)
 			{
 				string item = Year.ToString();
 				list.Items.Add(new ListItem(item, item));

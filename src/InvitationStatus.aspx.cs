@@ -99,7 +99,7 @@ namespace MyAccount
                     }
                 }
 
-                if (countExisting >= 0)
+                if (countExisting > 0)
                 {
                     Table tableInvitesExisting = new Table();
                     tableInvitesExisting.Style.Add("width", "100%; margin-top: 15px;");

@@ -105,6 +105,7 @@ namespace MyAccount
                         break;
                     case "3":   //AccountInviteFriend - db_account.dbo.AccountInviteFriend
                         #region AccountInviteFriend
+                        resultXML = ReturnCodesHelper.BuildResultXML(ReturnCodes.Error);
                         try
                         {                            
                             string token_t = Request["token"];
@@ -151,7 +152,7 @@ namespace MyAccount
                                             if (msg != null && msg != string.Empty)
                                             {
                                                 referEmailText.Replace("%personal_message%", String.Format("<p>Here's what {0} wants you to know: <br/> {1}</p>",
-                                                    fromF, SanitizeString.RemoveDangerousCharaters(msg)));
+                                                    SanitizeString.RemoveDangerousCharaters(fromF), SanitizeString.RemoveDangerousCharaters(msg)));
                                             }
                                             else
                                             {
@@ -175,7 +176,7 @@ namespace MyAccount
 
                                                 string unsubscribeUrl = Pilot.Access["UnsubscribeFriendsURL"] + 
                                                     "?tk=" + customer.IdHash +
-                                                    "&email=" + toAddr;
+                                                    "&email=" + HttpUtility.UrlEncode(toAddr);
 
                                                 email.bodyText = referEmailText.ToString()
                                                                                .Replace("%unsubscribe_url%", unsubscribeUrl);
@@ -183,9 +184,9 @@ namespace MyAccount
                                                 email.QueueEmail();
                                                 customer.InviteFriend(toAddr);
                                             }                                        
+                                            resultXML = ReturnCodesHelper.BuildResultXML(ReturnCodes.Success);
                                         }
                                         #endregion                                    
-                                        resultXML = ReturnCodesHelper.BuildResultXML(ReturnCodes.Success);                                        
                                     }
                                 }
                             }

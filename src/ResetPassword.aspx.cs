@@ -59,10 +59,12 @@ namespace MyAccount
                 QueryPerformanceCounter(ref endTicks);
                 mc.AccountResetPasswordResponseTime(endTicks - startTicks);
             }
+            catch (System.Threading.ThreadAbortException) { /* Raised by a Server.Transfer(). No exception to log. */ }
             catch (Exception ex)
             {
                 LandaLin.Core.Logger.Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0",
                     new StackFrame().GetMethod().Name, ex, LandaLin.Core.ErrorCategory.ServiceIO, 0);
+                Server.Transfer("ErrorPage.aspx?msg=There was a problem finding your reset password request. Please contact support.");
             }
         }
 

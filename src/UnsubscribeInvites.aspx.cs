@@ -31,9 +31,9 @@ namespace MyAccount
                 {
                     UserEmail oUserEmail = new UserEmail();
 
-                    if (oUserEmail.UnsubscribeFromInvitationEmail(token, HttpUtility.UrlDecode(email)))
+                    if (oUserEmail.UnsubscribeFromInvitationEmail(token, email))
                     {
-                        lbMessage.Text = "<span class='unsubscribeTitleBold'>Unsubscribe successful</span><br/><br/><span class='unsubscribeMessageGray'>Your request has been processed to stop invitation emails to " + HttpUtility.HtmlEncode(HttpUtility.UrlDecode(email)) + ".</span>";
+                        lbMessage.Text = "<span class='unsubscribeTitleBold'>Unsubscribe successful</span><br/><br/><span class='unsubscribeMessageGray'>Your request has been processed to stop invitation emails to " + HttpUtility.HtmlEncode(email) + ".</span>";
                     }
                     else
                     {

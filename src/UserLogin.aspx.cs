@@ -25,7 +25,7 @@ namespace MyAccount
                 createAccountLink.NavigateUrl += "&path=" + System.Web.HttpUtility.UrlEncode(Request.QueryString["path"]);
             }
 
-            if (Request.QueryString["installationID"] != null && Request.QueryString["path"] != string.Empty)
+            if (Request.QueryString["installationID"] != null && Request.QueryString["installationID"] != string.Empty)
             {
                 createAccountLink.NavigateUrl += "&installationID=" + Request.QueryString["installationID"];
             }
@@ -63,6 +63,8 @@ namespace MyAccount
                 switch (Request.QueryString["LoginType"])
                 {
                     case "Order":
+                        if (!IsOwnSiteUrl(Request, HttpUtility.UrlDecode(Request.QueryString["path"])))
+                            goto default; // which refuses a path off this site
                         Response.Redirect(HttpUtility.UrlDecode(Request.QueryString["path"]) +
                             "&token=" + escapedToken, false);
                         System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();
@@ -97,7 +99,7 @@ namespace MyAccount
                         break;
                     case "CaseOrderHelper":
                         string pathCO = Request.QueryString["path"];
-                        if (pathCO != null && pathCO != string.Empty)
+                        if (pathCO != null && pathCO != string.Empty && IsOwnSiteUrl(Request, HttpUtility.UrlDecode(pathCO)))
                         {
                             pathCO = pathCO + "&data=" + Request.QueryString["data"];
                             Response.Redirect(HttpUtility.UrlDecode(pathCO) + "&token=" + escapedToken, false);
@@ -112,7 +114,7 @@ namespace MyAccount
                         break;
                     default:
                         string path = Request.QueryString["path"];
-                        if (path != null && path != string.Empty)
+                        if (path != null && path != string.Empty && IsOwnSiteUrl(Request, HttpUtility.UrlDecode(path)))
                         {
                             Response.Redirect(HttpUtility.UrlDecode(path) + "&token=" + escapedToken, false);
                             System.Web.HttpContext.Current.ApplicationInstance.CompleteRequest();

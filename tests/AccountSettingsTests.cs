@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -146,20 +148,21 @@ namespace MyAccount.Tests
                 html = await (await Site.PostBackAsync(client, "AccountStep2.aspx", html, null,
                     new Dictionary<string, string>(Details("7", "15", "3/4/2010")) { ["__EVENTTARGET"] = "dtlChildren$lnkAddDate" })).Content.ReadAsStringAsync();
                 Assert.Contains("2nd child's birthday", html);
-                html = await (await Site.PostBackAsync(client, "AccountStep2.aspx", html, "btnSubmit", Details("7", "15", "3/4/2010", "5/6/2012"))).Content.ReadAsStringAsync();
+                html = await (await Site.PostBackAsync(client, "AccountStep2.aspx", html, "btnSubmit", Details("7", "15", "3/4/2010", "5/6/2020"))).Content.ReadAsStringAsync();
                 Assert.Contains("onSuccess(\"http://127.0.0.1:8080\");", html);
 
                 string id = (string)Site.Sql("SELECT id FROM Account WHERE emailAddress = @e", ("@e", email));
                 Assert.Equal("1 1985-07-15 1 0 1", Site.Sql(
                     "SELECT CONCAT_WS(' ', genderID, DATE(birthday), doesLikeBook, doesLikeCard, doesLikeCanvas) FROM Account WHERE id = @id", ("@id", id)));
-                Assert.Equal("2010-03-04,2012-05-06", Site.Sql("SELECT GROUP_CONCAT(DATE(birthday) ORDER BY childIndex) FROM Child WHERE parentAccountID = @id", ("@id", id)));
+                Assert.Equal("2010-03-04,2020-05-06", Site.Sql("SELECT GROUP_CONCAT(DATE(birthday) ORDER BY childIndex) FROM Child WHERE parentAccountID = @id", ("@id", id)));
 
                 html = await client.GetStringAsync("AccountStep2.aspx");
-                foreach (string selected in new[] { "1", "7", "15", "1985", "3", "4", "2010", "5", "6", "2012" })
+                foreach (string selected in new[] { "1", "7", "15", "1985", "3", "4", "2010", "5", "6", "2020" })
                     Assert.Contains($"<option selected=\"selected\" value=\"{selected}\">", html);
+                Assert.Equal(new[] { "0", "6" }, Regex.Matches(html, "name=\"cblProducts\\$\\d\" checked=\"checked\" value=\"(\\d)\"").Select(m => m.Groups[1].Value));
 
                 // Removing the last child, then saving, deletes its row.
-                html = await (await Site.PostBackAsync(client, "AccountStep2.aspx", html, null, new Dictionary<string, string>(Details("7", "15", "3/4/2010", "5/6/2012"))
+                html = await (await Site.PostBackAsync(client, "AccountStep2.aspx", html, null, new Dictionary<string, string>(Details("7", "15", "3/4/2010", "5/6/2020"))
                 {
                     [string.Format(Child, 1) + "btnDelete.x"] = "1", [string.Format(Child, 1) + "btnDelete.y"] = "1"
                 })).Content.ReadAsStringAsync();

@@ -57,14 +57,16 @@ namespace MyAccount.Tests
             var (client, email, token) = await Accounts.NewSignedInAsync();
             using (client)
             {
-                string friend1 = Accounts.NewEmail(), friend2 = Accounts.NewEmail();
+                string friend1 = Accounts.NewEmail(), friend2 = "ann+" + Accounts.NewEmail();
                 string xml = await client.GetStringAsync("MyAccountHelper.aspx?ID=3&token=" + WebUtility.UrlEncode(token) +
-                    $"&tos={friend1},%20{friend2}&fromF=Rita&fromL=Ray&message=See%20you%20there");
+                    $"&tos={friend1},%20{WebUtility.UrlEncode(friend2)}&fromF=Rita&fromL=Ray&message=See%20you%20there");
                 Assert.Contains("status=\"Success\"", xml);
 
                 string body = (string)Site.Sql("SELECT bodyText FROM EmailQueue WHERE toAddresses = @t AND emailType = 'invite'", ("@t", friend2));
                 string idHash = (string)Site.Sql("SELECT LEFT(SHA2(id, 256), 32) FROM Account WHERE emailAddress = @e", ("@e", email));
-                Assert.Contains($"http://127.0.0.1:8080/UnsubscribeInvites.aspx?tk={idHash}&email={friend2}", body);
+                string unsubscribe = Regex.Match(body, "href=\"(http://127.0.0.1:8080/UnsubscribeInvites.aspx\\?tk=" + idHash + "&email=[^\"]+)\"").Groups[1].Value;
+                Assert.Contains("Unsubscribe successful", await client.GetStringAsync(unsubscribe));
+                Assert.Equal(AccountID(email), Site.Sql("SELECT accountID FROM EmailOptOut WHERE emailAddress = @f AND emailType = 'invite'", ("@f", friend2)));
                 Assert.Contains("Here's what Rita wants you to know: <br/> See you there", body);
                 Assert.Equal(1, Queued(friend1));
                 Assert.Equal(2L, Site.Sql("SELECT COUNT(*) FROM Invitation WHERE accountID = @a AND status = 'I'", ("@a", AccountID(email))));
@@ -72,6 +74,12 @@ namespace MyAccount.Tests
 
                 xml = await client.GetStringAsync($"MyAccountHelper.aspx?ID=3&token=not-a-token&tos={friend1}&fromF=Rita&fromL=Ray");
                 Assert.Contains("status=\"TokenError\"", xml);
+
+                // Markup typed in the first name does not reach the e-mail's message.
+                string friend3 = Accounts.NewEmail();
+                await client.GetStringAsync("MyAccountHelper.aspx?ID=3&token=" + WebUtility.UrlEncode(token) +
+                    $"&tos={friend3}&fromF={WebUtility.UrlEncode("<i>Rita</i>")}&fromL=Ray&message=Hi");
+                Assert.Contains("Here's what iRita/i wants you to know: <br/> Hi", (string)Site.Sql("SELECT bodyText FROM EmailQueue WHERE toAddresses = @t", ("@t", friend3)));
             }
         }
 
@@ -155,6 +163,15 @@ namespace MyAccount.Tests
 
                 response = await client.GetAsync($"AddToLibrary.aspx?userID={id}");
                 Assert.StartsWith("/ErrorPage.aspx?msg=", response.Headers.Location.ToString());
+
+                // Another account's project is left alone, and a visitor who is not signed in is sent to the login.
+                string other = System.Guid.NewGuid().ToString();
+                Site.Sql("INSERT INTO UserProject (clientID, accountID, autoGenerate) VALUES (@c, @a, 1)", ("@c", "project-" + other), ("@a", other));
+                response = await client.GetAsync($"AddToLibrary.aspx?userID={other}&clientID=project-{other}");
+                Assert.StartsWith("/ErrorPage.aspx?msg=", response.Headers.Location.ToString());
+                response = await Site.NewClient().GetAsync($"AddToLibrary.aspx?userID={other}&clientID=project-{other}");
+                Assert.StartsWith("http://127.0.0.1:8080/UserLogin.aspx?path=", response.Headers.Location.ToString());
+                Assert.Equal(true, Site.Sql("SELECT autoGenerate FROM UserProject WHERE clientID = @c", ("@c", "project-" + other)));
             }
         }
     }

@@ -54,6 +54,31 @@ namespace MyAccount.Tests
         }
 
         [Fact]
+        public async Task SignInAndNewAccountsGoOnlyToAPathOnThisSite()
+        {
+            var (client, email, _) = await Accounts.NewSignedInAsync();
+            using (client)
+            {
+                string outside = WebUtility.UrlEncode("https://example.com/cart?x=1");
+                foreach (string query in new[] { "?LoginType=Order&path=", "?path=", "?LoginType=CaseOrderHelper&data=1&path=" })
+                {
+                    var response = await Accounts.SignInAsync(client, query + outside, email);
+                    Assert.Null(response.Headers.Location);
+                    Assert.Contains("<p id=\"ErrorMessage\">Not supported</p>", await response.Content.ReadAsStringAsync());
+                }
+                string own = "http://127.0.0.1:8080/InvitationStatus.aspx?x=1";
+                Assert.StartsWith(own + "&token=", (await Accounts.SignInAsync(client, "?path=" + WebUtility.UrlEncode(own), email)).Headers.Location.ToString());
+            }
+            foreach (string query in new[] { "?LoginType=Order&path=", "?path=" })
+            {
+                using var anonymous = Site.NewClient();
+                var response = await Accounts.CreateAsync(anonymous, query + WebUtility.UrlEncode("https://example.com/cart?x=1"), Accounts.NewEmail());
+                Assert.Null(response.Headers.Location);
+                Assert.Contains("<p id=\"ErrorMessage\">Not supported</p>", await response.Content.ReadAsStringAsync());
+            }
+        }
+
+        [Fact]
         public async Task UserLoginWithAWrongPasswordShowsTheErrorAndSetsNoCookie()
         {
             var (client, email, _) = await Accounts.NewSignedInAsync();
