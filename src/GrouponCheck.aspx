@@ -8,6 +8,8 @@
         <asp:TextBox ID="txtCode" runat="server" />
         <asp:RequiredFieldValidator ID="valCode" runat="server" ControlToValidate="txtCode" Display="Dynamic"
             ErrorMessage="Please enter your code." />
+        <asp:RegularExpressionValidator ID="valCodeLength" runat="server" ControlToValidate="txtCode" Display="Dynamic"
+            ValidationExpression="\s*\S.{2,}" ErrorMessage="Please enter your whole code." />
         <asp:Panel ID="panCaptcha" runat="server">
             <asp:HiddenField ID="hidCaptcha" runat="server" />
             <asp:Image ID="imgCaptcha" runat="server" AlternateText="Captcha" />

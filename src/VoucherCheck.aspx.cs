@@ -105,10 +105,12 @@ namespace MyAccount
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://www.opencaptcha.com/img/test.jpgx");
                 request.Timeout = 10000; // 10sec
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                if (response.ContentType != "image/jpeg")
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    throw new Exception("Failed to retrieve Captcha image. ContentType = " + response.ContentType);
+                    if (response.ContentType != "image/jpeg")
+                    {
+                        throw new Exception("Failed to retrieve Captcha image. ContentType = " + response.ContentType);
+                    }
                 }
 
                 // Update the timestamp
@@ -156,14 +158,23 @@ namespace MyAccount
             if (CheckCaptchaService())
             {
                 string validateUrl = String.Format("http://www.opencaptcha.com/validate.php?img={0}&ans={1}",
-                    ((HiddenField)this.FindControl("hidCaptcha")).Value, txtCaptcha.Text);
+                    System.Web.HttpUtility.UrlEncode(((HiddenField)this.FindControl("hidCaptcha")).Value), System.Web.HttpUtility.UrlEncode(txtCaptcha.Text));
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(validateUrl);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                request.Timeout = 10000; // 10sec
                 string captchaResult = null;
 
-                using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                // No answer from the Captcha site leaves captchaResult null, as when the site is down.
+                try
                 {
-                    captchaResult = sr.ReadToEnd();
+                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                    {
+                        captchaResult = sr.ReadToEnd();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", "Failed to validate Captcha.", ex);
                 }
 
                 // Check the result from the validation img.

@@ -44,6 +44,8 @@ namespace MyAccount.Tests
             html = await CheckCodeAsync("GrouponCheck.aspx", "");
             Assert.Contains("Please enter your code.", html);
             Assert.DoesNotContain("not a valid code prefix", html);
+
+            Assert.Contains("Please enter your whole code.", await CheckCodeAsync("GrouponCheck.aspx", " GR"));
         }
 
         [Fact]
@@ -75,6 +77,7 @@ namespace MyAccount.Tests
         {
             string html = await CheckCodeAsync("VoucherCheck.aspx?source=wagjag", "wag-77");
             Assert.Contains("Canvas prints and posters", html);
+            Assert.Contains("Please enter your whole code.", await CheckCodeAsync("VoucherCheck.aspx", "wa"));
         }
 
         [Fact]

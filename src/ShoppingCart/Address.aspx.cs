@@ -125,6 +125,7 @@ setFields();
             catch (Exception ex)
             {
                 VellevanX.Core.Logger.Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", new System.Diagnostics.StackFrame().GetMethod().Name, ex, 4097);
+                throw; // on to the page's error handler, which shows the error page
             }
         }
 
@@ -535,16 +536,16 @@ setFields();
                 {
                     return "0";
                 }
-                else if((cc.Length == 16 && cc.Substring(0,2) == "51")
+                else if(cc.Length == 16 && (cc.Substring(0,2) == "51"
                     || cc.Substring(0,2) == "52"
                     || cc.Substring(0,2) == "53"
                     || cc.Substring(0,2) == "54"
-                    || cc.Substring(0,2) == "55")
+                    || cc.Substring(0,2) == "55"))
                 {
                     return "1";
                 }
-                else if((cc.Length == 15 && cc.Substring(0,2) == "34" )
-                    || cc.Substring(0,2) == "37")
+                else if(cc.Length == 15 && (cc.Substring(0,2) == "34"
+                    || cc.Substring(0,2) == "37"))
                 {
                     return "3";
                 }

@@ -108,6 +108,7 @@ namespace ShoppingCart
             catch (Exception ex)
             {
                 VellevanX.Core.Logger.Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", new System.Diagnostics.StackFrame().GetMethod().Name, ex, 4097);
+                throw; // on to the page's error handler, which shows the error page
             }
         }
 
