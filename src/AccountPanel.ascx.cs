@@ -64,18 +64,18 @@ namespace MyAccount
         {
             try
             {
-                using (var equates = VellevanXDataContext.GetInstance())
+                using (var db = VellevanXDataContext.GetInstance())
                 {
-                    var account = equates.Accounts.First(a => a.id == accountToken.token.accountID);
+                    var account = db.Accounts.First(a => a.id == accountToken.token.accountID);
                     txtFirstName.Text = account.firstName;
                     txtLastName.Text = account.lastName;
                     txtEmail.Text = account.emailAddress;
                     chkEmailSignup.Checked = account.emailSignup;
                 }
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 lblError.Text = "There was a problem retrieving your account information. Please try again or contact support.";
             }
         }
@@ -92,15 +92,15 @@ namespace MyAccount
 
             try
             {
-                using (var equates = VellevanXDataContext.GetInstance())
+                using (var db = VellevanXDataContext.GetInstance())
                 {
-                    var account = equates.Accounts.First(a => a.id == accountToken.token.accountID);
+                    var account = db.Accounts.First(a => a.id == accountToken.token.accountID);
                     account.firstName = txtFirstName.Text.Trim();
                     account.lastName = txtLastName.Text.Trim();
                     account.emailAddress = txtEmail.Text.Trim();
                     // Collaboration requests carry a copy of this user's name, so they are updated
                     // in the same submit to stay in step with the account.
-                    var teamRequests = equates.UserProjectCollaborationRequests.Where(x => x.teamUserID == account.id);
+                    var teamRequests = db.UserProjectCollaborationRequests.Where(x => x.teamUserID == account.id);
                     foreach (var request in teamRequests)
                     {
                         // Only the name is copied to the requests; the e-mail address is not.
@@ -112,13 +112,13 @@ namespace MyAccount
 
                     // Account and request changes are saved in one SubmitChanges, so a failure
                     // leaves both unchanged.
-                    equates.SubmitChanges();
+                    db.SubmitChanges();
                 }
                 pnlSuccess.Visible = true;
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 lblError.Text = "There was a problem updating your account. Please contact support.";
                 pnlError.Visible = true;
             }

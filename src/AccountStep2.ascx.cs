@@ -62,9 +62,9 @@ namespace MyAccount
         {
             try
             {
-                using (var equates = VellevanXDataContext.GetInstance())
+                using (var db = VellevanXDataContext.GetInstance())
                 {
-                    var account = equates.Accounts.First(a => a.id == accountToken.token.accountID);
+                    var account = db.Accounts.First(a => a.id == accountToken.token.accountID);
                     // The gender list keeps its default selection when no gender is stored; an
                     // unknown stored value makes the index -1, which clears the selection.
                     if (account.genderID.HasValue)
@@ -88,9 +88,9 @@ namespace MyAccount
                     
                 }
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 lblError.Text = "There was a problem retrieving your account information. Please try again or contact support.";
             }
         }
@@ -101,9 +101,9 @@ namespace MyAccount
             if (!IsValid || !isAuthenticated) return;
             try
             {
-                using (var equates = VellevanXDataContext.GetInstance())
+                using (var db = VellevanXDataContext.GetInstance())
                 {
-                    var account = equates.Accounts.First(a => a.id == accountToken.token.accountID);
+                    var account = db.Accounts.First(a => a.id == accountToken.token.accountID);
                     account.genderID = FrameworkHelper.TryParse<byte>(ddlGender.SelectedValue);
                     DateTime? birthday = null;
                     // An empty picker clears the stored birthday; a picker with input that yields
@@ -121,11 +121,11 @@ namespace MyAccount
                     account.birthday = birthday;
 
 
-                    var childred = dtlChildren.Dates;
+                    var children = dtlChildren.Dates;
 
                     // One unreadable child date rejects the whole form, so no partial child list
                     // is saved.
-                    if (childred.Any(c => c == null))
+                    if (children.Any(c => c == null))
                     {
                         lblError.Text = "Invalid child date.";
                         pnlError.Visible = true;
@@ -136,16 +136,16 @@ namespace MyAccount
                     // Existing children are matched to submitted dates by position in childIndex
                     // order: with 3 stored and 2 submitted, indexes 0 and 1 are updated and index
                     // 2 is deleted.
-                    var existingChildred = account.Childs.OrderBy(c => c.childIndex).ToList();
+                    var existingChildren = account.Childs.OrderBy(c => c.childIndex).ToList();
 
 
                     // The byte counter caps the loop at 255; more dates than that would wrap the
                     // counter and never end the loop.
-                    for (byte i = 0; i < childred.Count; i++)
+                    for (byte i = 0; i < children.Count; i++)
                     {
-                        if (existingChildred.Count - 1 >= i)
+                        if (existingChildren.Count - 1 >= i)
                         {
-                            existingChildred[i].birthday = childred[i].Value;
+                            existingChildren[i].birthday = children[i].Value;
                         }
                         else
                         {
@@ -155,18 +155,18 @@ namespace MyAccount
                             {
                                 parentAccountID = account.id,
                                 childIndex = i,
-                                birthday = childred[i].Value,
+                                birthday = children[i].Value,
                             };
 
-                            equates.Childs.InsertOnSubmit(child);
+                            db.Childs.InsertOnSubmit(child);
                         }
                     }
 
                     // Rows past the submitted count are deleted; when the new list is longer this
                     // loop does nothing.
-                    for (byte i = (byte)childred.Count; i < existingChildred.Count; i++)
+                    for (byte i = (byte)children.Count; i < existingChildren.Count; i++)
                     {
-                        equates.Childs.DeleteOnSubmit(existingChildred[i]);
+                        db.Childs.DeleteOnSubmit(existingChildren[i]);
                     }
 
                     // Check-box values "0" to "6" map to fixed product flags; FindByValue returns
@@ -179,7 +179,7 @@ namespace MyAccount
                     account.doesLikePoster = cblProducts.Items.FindByValue("5").Selected;
                     account.doesLikeCanvas = cblProducts.Items.FindByValue("6").Selected;
 
-                    equates.SubmitChanges();
+                    db.SubmitChanges();
                 }
                 pnlSuccess.Visible = true;
                 // The client success script receives the site address for its redirect and runs
@@ -188,9 +188,9 @@ namespace MyAccount
                     this.GetType(), "onSuccessScript", string.Format("onSuccess(\"{0}\");", wwwSiteAddress), true
                 );
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 lblError.Text = "There was a problem updating your account. Please contact support.";
                 pnlError.Visible = true;
             }

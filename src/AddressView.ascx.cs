@@ -62,9 +62,9 @@ namespace MyAccount
         #region Protected methods ***********************************************
         protected IAddressPanel GetAncestorAddressPanel(Control control)
         {
-            IAddressPanel x = control as IAddressPanel;
-            if ((x == null) && (control != null)) return GetAncestorAddressPanel(control.Parent);
-            return x;
+            IAddressPanel panel = control as IAddressPanel;
+            if ((panel == null) && (control != null)) return GetAncestorAddressPanel(control.Parent);
+            return panel;
         }
 
         protected void btnRemove_Click(object sender, EventArgs e)

@@ -170,7 +170,7 @@ namespace MyAccount
         protected void SubmitCancel(object sender, EventArgs e)
         {
             bool isRefundSub = false;
-            bool isRecordSub = false;
+            bool isReorder = false;
             ReasonMsg.Visible = false;
 
             if (Response.IsRequestBeingRedirected || !isAuthenticated) return;
@@ -267,7 +267,7 @@ namespace MyAccount
 
             // submit refunds
 
-            isRefundSub = SubmitRefunds(paymentResult, paymentGateway, ccNumber, out isRefundSub, out isRecordSub);
+            isRefundSub = SubmitRefunds(paymentResult, paymentGateway, ccNumber, out isRefundSub, out isReorder);
 
             // cancel tax
             if (originalPreOrder.UseTaxService())
@@ -289,7 +289,7 @@ namespace MyAccount
 
                 lblCancel0.Text = lblCancel0.Text.Replace("%preOrderType%", isPersonalizedSection ? "Personalized section" : "Pre-Order");
                 lblCancel0.Visible = true;
-                lblRefund.Visible = !isRecordSub;
+                lblRefund.Visible = !isReorder;
                 lblPromo.Visible = totalDiscount > 0.009f;
                 lblCancel1.Visible = true;
             }
@@ -325,22 +325,22 @@ namespace MyAccount
             {
                 if (poItem.FinalizedDate.HasValue && poItem.PersonalizedPrice > 0)
                 {
-                    bool isX;
-                    string refundX;
-                    isRefundSuccess &= ReversePayment(paymentGateway, poItem.PersonalizedPaymentResult, ccNumber, poItem.PersonalizedPrice, out isX, out refundX);
+                    bool isSectionRefundSuccess;
+                    string sectionRefundResult;
+                    isRefundSuccess &= ReversePayment(paymentGateway, poItem.PersonalizedPaymentResult, ccNumber, poItem.PersonalizedPrice, out isSectionRefundSuccess, out sectionRefundResult);
 
-                    isRecordSub &= RecordRefund(refundX, isX);
+                    isRecordSub &= RecordRefund(sectionRefundResult, isSectionRefundSuccess);
                 }
             }
 
             // submit refunds for all personalized covers that have been finalized
             if (originalPreOrder.CoverStampPrice > 0 && originalPreOrder.CoverStampPrice != null)
             {
-                bool isY;
-                string refundY;
-                isRefundSuccess &= ReversePayment(paymentGateway, originalPreOrder.CoverStampPaymentResult, ccNumber, originalPreOrder.CoverStampPrice.Value, out isY, out refundY);
+                bool isCoverRefundSuccess;
+                string coverRefundResult;
+                isRefundSuccess &= ReversePayment(paymentGateway, originalPreOrder.CoverStampPaymentResult, ccNumber, originalPreOrder.CoverStampPrice.Value, out isCoverRefundSuccess, out coverRefundResult);
 
-                isRecordSub &= RecordRefund(refundY, isY);
+                isRecordSub &= RecordRefund(coverRefundResult, isCoverRefundSuccess);
             }
 
             return (isRefundSuccess && isRecordSub);

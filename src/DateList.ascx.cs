@@ -45,9 +45,9 @@ namespace MyAccount
 
         protected DateList GetAncestorDateList(Control control)
         {
-            DateList x = control as DateList;
-            if ((x == null) && (control != null)) return GetAncestorDateList(control.Parent);
-            return x;
+            DateList list = control as DateList;
+            if ((list == null) && (control != null)) return GetAncestorDateList(control.Parent);
+            return list;
         }
 
         protected void btnDelete_Click(object sender, System.Web.UI.ImageClickEventArgs e)

@@ -74,8 +74,8 @@ namespace MyAccount
             {
                 Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", "Error logging in to InviteFriends.\n" + ex.ToString(),
                     ex, System.Diagnostics.EventLogEntryType.Error, (int)VellevanX.Core.Constant.EventID.General_Issue, (short)VellevanX.Core.Constant.EventCategory.General);
-                string errorUrl = "There was a problem logging in to invite friends. Please contact support.";
-                Context.Server.Transfer("ErrorPage.aspx?msg=" + errorUrl);
+                string errorMsg = "There was a problem logging in to invite friends. Please contact support.";
+                Context.Server.Transfer("ErrorPage.aspx?msg=" + errorMsg);
             }
         }
 

@@ -90,9 +90,9 @@ namespace MyAccount
                 if (!isAuthenticated)
                     ShowError("Your session has expired. Please sign in again.");
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 ShowError("There was a problem with your session. Please sign in again.");
             }
         }
@@ -101,11 +101,11 @@ namespace MyAccount
         {
             try
             {
-                using (var equates = VellevanXDataContext.GetInstance())
+                using (var db = VellevanXDataContext.GetInstance())
                 {
                     // First throws when the token's account no longer exists, which the catch
                     // turns into a retrieval error.
-                    var account = equates.Accounts.First(a => a.id == accountToken.token.accountID);
+                    var account = db.Accounts.First(a => a.id == accountToken.token.accountID);
                     // The default shipping address sorts first, then the rest newest first.
                     rptShippingAddress.DataSource = account.AccountAddresses.OrderByDescending(a => a.AccountDefaultShippingAddress != null).
                         ThenByDescending(a => a.creationTimestamp).ToList();
@@ -114,9 +114,9 @@ namespace MyAccount
                     imgPrimary.Visible = rptShippingAddress.Items.Count > 0;
                 }
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 ShowError("There was a problem retrieving your account information. Please try again or contact support.");
             }
         }
@@ -129,9 +129,9 @@ namespace MyAccount
         {
             try
             {
-                using (var equates = VellevanXDataContext.GetInstance())
+                using (var db = VellevanXDataContext.GetInstance())
                 {
-                    var account = equates.Accounts.First(a => a.id == accountToken.token.accountID);
+                    var account = db.Accounts.First(a => a.id == accountToken.token.accountID);
                     var address = account.AccountAddresses.FirstOrDefault(a => a.id == addressID);
 
                     if (address == null)
@@ -144,20 +144,20 @@ namespace MyAccount
                     // entry is left pointing at a removed address.
                     if (address.AccountDefaultShippingAddress != null)
                     {
-                        equates.AccountDefaultShippingAddresses.DeleteOnSubmit(address.AccountDefaultShippingAddress);
+                        db.AccountDefaultShippingAddresses.DeleteOnSubmit(address.AccountDefaultShippingAddress);
                     }
 
-                    equates.AccountAddresses.DeleteOnSubmit(address);
-                    equates.SubmitChanges();
+                    db.AccountAddresses.DeleteOnSubmit(address);
+                    db.SubmitChanges();
                 }
 
                 // The list is rebound after the submit so the removed row disappears in the same
                 // response.
                 PopulateFields();
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                Logger.SystemEventLog.WriteException(xx);
+                Logger.SystemEventLog.WriteException(ex);
                 ShowError("There was a problem removing your address. Please try again or contact support.");
             }
         }

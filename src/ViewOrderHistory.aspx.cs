@@ -327,7 +327,7 @@ namespace MyAccount
         {
             string click = "Click to Cancel";
             string na = "N/A";
-            string slash = "&nbsp;";
+            string blank = "&nbsp;";
 
             if (isPreOrder)
             {
@@ -337,7 +337,7 @@ namespace MyAccount
                 }
                 else
                 {
-                    return slash;
+                    return blank;
                 }
             }
 
@@ -354,7 +354,7 @@ namespace MyAccount
             }
             else
             {
-                return slash;
+                return blank;
             }
         }
 

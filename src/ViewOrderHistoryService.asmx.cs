@@ -383,22 +383,22 @@ namespace MyAccount
 				strb.Replace("[logoPath]", brandInfo.LogoPath);
 				strb.Replace("[logoURL]", brandInfo.WebURL);
 
-				var identifierStr = new StringBuilder();
+				var itemsStr = new StringBuilder();
 
 				foreach (var orderItem in originalOrder.OrderItems)
 				{
-					identifierStr.Append("<tr>");
-					identifierStr.Append(string.Format("<td valign=\"top\" align=\"left\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">{0} {1}</div></td>", orderItem.ShipToFirstName, orderItem.ShipToLastName));
-					identifierStr.Append(string.Format("<td valign=\"top\" align=\"left\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">{0} ({1})</div></td>", orderItem.ProjectTitleDisplay, orderItem.ProductDescription));
-					identifierStr.Append(string.Format("<td valign=\"top\" align=\"right\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">{0}</div></td>", orderItem.OrderQuantity));
-					identifierStr.Append(string.Format("<td valign=\"top\" align=\"right\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">${0}</div></td>", Math.Round(orderItem.GetItemPrice(), 2).ToString("F2")));
-					identifierStr.Append(string.Format("<td valign=\"top\" align=\"right\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">${0}</div></td>", Math.Round(orderItem.ItemTotal, 2).ToString("F2")));
-					identifierStr.Append("</tr>");
+					itemsStr.Append("<tr>");
+					itemsStr.Append(string.Format("<td valign=\"top\" align=\"left\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">{0} {1}</div></td>", orderItem.ShipToFirstName, orderItem.ShipToLastName));
+					itemsStr.Append(string.Format("<td valign=\"top\" align=\"left\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">{0} ({1})</div></td>", orderItem.ProjectTitleDisplay, orderItem.ProductDescription));
+					itemsStr.Append(string.Format("<td valign=\"top\" align=\"right\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">{0}</div></td>", orderItem.OrderQuantity));
+					itemsStr.Append(string.Format("<td valign=\"top\" align=\"right\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">${0}</div></td>", Math.Round(orderItem.GetItemPrice(), 2).ToString("F2")));
+					itemsStr.Append(string.Format("<td valign=\"top\" align=\"right\"><div style=\"font-family: Arial, serif;color:#666666;font-size:12px;\">${0}</div></td>", Math.Round(orderItem.ItemTotal, 2).ToString("F2")));
+					itemsStr.Append("</tr>");
 
-					identifierStr.Append("<tr><td height=\"10\" colspan=\"6\"></td></tr>");
+					itemsStr.Append("<tr><td height=\"10\" colspan=\"6\"></td></tr>");
 				}
 
-				strb.Replace("<!-- [Line Items] -->", identifierStr.ToString());
+				strb.Replace("<!-- [Line Items] -->", itemsStr.ToString());
 
 				strb.Replace("[subtotal]", ((double)originalOrder.GetSubTotal()).ToString("0.00"));
 				strb.Replace("[shipping]", ((double)originalOrder.ShippingTotal).ToString("0.00"));

@@ -114,7 +114,7 @@ namespace ShoppingCart
                 // The handler is attached only after the request passed validation, so page errors
                 // from then on are logged and sent to the error page.
                 this.Error += new EventHandler(
-                    AlbumPrintOrderForm_Error);
+                    AddressForm_Error);
                 ErrorPage = (string)ShoppingCart.Core.Helpers.ServerDataCache.Instance.AppValues["ErrorPageURL"];
 
 setFields();
@@ -133,7 +133,7 @@ setFields();
         /// Page-level error handler. It logs the last server error, clears it so ASP.NET does not
         /// show its own error page, and transfers to ErrorPage.aspx with the message URL-encoded.
         /// </summary>
-        private void AlbumPrintOrderForm_Error(object sender, EventArgs e)
+        private void AddressForm_Error(object sender, EventArgs e)
         {
             Exception exc = Server.GetLastError();
             // Clear the error from the server

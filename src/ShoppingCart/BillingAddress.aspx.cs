@@ -97,7 +97,7 @@ namespace ShoppingCart
                 }
                 // The handler is attached only after validation passed.
                 this.Error += new EventHandler(
-                    AlbumPrintOrderForm_Error);
+                    AddressForm_Error);
                 ErrorPage = (string)ShoppingCart.Core.Helpers.ServerDataCache.Instance.AppValues["ErrorPageURL"];
 
                 setFields();
@@ -116,7 +116,7 @@ namespace ShoppingCart
         /// Logs the last server error, clears it, and transfers to ErrorPage.aspx with the encoded
         /// message.
         /// </summary>
-        private void AlbumPrintOrderForm_Error(object sender, EventArgs e)
+        private void AddressForm_Error(object sender, EventArgs e)
         {
             Exception exc = Server.GetLastError();
             // Clear the error from the server
