@@ -220,7 +220,6 @@ namespace MyAccount
 		{
 			try
 			{
-				String emailPath = MapPath("./EmailTemplates/");
 				StringBuilder orderBody = new StringBuilder(StringHelper.ReadAllText(SKUUtil.IsYearbook(originalOrder.OrderItems[0].VellevanSKU) ? "EmailTemplates/order_cancelation_confirmation_email.htm" :
 					"EmailTemplates/pm_order_cancelation_confirmation_email.htm"));
 

@@ -451,7 +451,6 @@ namespace MyAccount
         {
             try
             {
-                string rootPath = MapPath("./EmailTemplates/");
                 StringBuilder message = new StringBuilder(StringHelper.ReadAllText("EmailTemplates/preorder_cancellation_confirmation_email.htm"));
 
                 message.Replace("[first name]", firstName);

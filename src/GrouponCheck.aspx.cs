@@ -89,7 +89,7 @@ namespace MyAccount
         protected void InitializeCaptcha()
         {
             string imgName = String.Format("Vellevan{0}.jpgx", DateTime.Now.Ticks);
-            ((HiddenField)this.FindControl("hidCaptcha")).Value = imgName;
+            hidCaptcha.Value = imgName;
             imgCaptcha.ImageUrl = "http://www.opencaptcha.com/img/" + imgName;
 
             lblCaptchaFailed.Visible = panValidPrefix.Visible = false;
@@ -118,7 +118,7 @@ namespace MyAccount
             if (CheckCaptchaService())
             {
                 string validateUrl = String.Format("http://www.opencaptcha.com/validate.php?img={0}&ans={1}",
-                    System.Web.HttpUtility.UrlEncode(((HiddenField)this.FindControl("hidCaptcha")).Value), System.Web.HttpUtility.UrlEncode(txtCaptcha.Text));
+                    System.Web.HttpUtility.UrlEncode(hidCaptcha.Value), System.Web.HttpUtility.UrlEncode(txtCaptcha.Text));
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(validateUrl);
                 request.Timeout = 10000; // 10sec
                 string captchaResult = null;

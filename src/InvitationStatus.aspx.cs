@@ -39,9 +39,6 @@ namespace MyAccount
                     Response.Redirect(Pilot.Access["LoginURL"] + "?path=" + HttpUtility.UrlEncode(Pilot.Access["InvitationStatusURL"]) + "?x=1");    //add the &x=1 for login not to send sso cookie if we were logged in from a dirty store.
                 }
 
-                string fName = String.Empty;
-                string lName = String.Empty;
-
                 DALAccount account = new DALAccount();
                 AccountInvitation[] invitations = account.GetAccountInvitationStatus(accountTokenUnEncrypted.token.accountID);
 
@@ -129,10 +126,8 @@ namespace MyAccount
 
                     TableRow tableRowInvitExistingValue = new TableRow();
 
-                    TableCell tc = GetTableCell("83%", "orderLabelRow", "Anonymous <span class='orderLabelRowGray'>(people that you didn't invite via email, but followed the link you posted)</span>", "Images/referral_status_person.png");
-                    tableRowInvitExistingValue.Cells.Add(tc);
-                    TableCell tc2 = GetTableCell("17%", "orderLabelRow", countExisting + " Completions", "Images/referral_status_checkmark.png");
-                    tableRowInvitExistingValue.Cells.Add(tc2);
+                    tableRowInvitExistingValue.Cells.Add(GetTableCell("83%", "orderLabelRow", "Anonymous <span class='orderLabelRowGray'>(people that you didn't invite via email, but followed the link you posted)</span>", "Images/referral_status_person.png"));
+                    tableRowInvitExistingValue.Cells.Add(GetTableCell("17%", "orderLabelRow", countExisting + " Completions", "Images/referral_status_checkmark.png"));
 
                     tableInvitesExisting.Rows.Add(tableRowInvitExistingValue);
                 }

@@ -49,7 +49,7 @@ namespace MyAccount
                                 }
                                 if (!string.IsNullOrEmpty(Request["syb"]))
                                 {
-                                    syb = Request["syb"].ToString() == "true";
+                                    syb = Request["syb"] == "true";
                                 }
                                 DALAccount dataAccess = new DALAccount();                                
                                 if (dataAccess.AccountResetPasswordRequest(emailAddress, ip, syb, ref passwordResetUrl, ref resultXML, ref brandID))

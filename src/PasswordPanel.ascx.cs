@@ -63,7 +63,7 @@ namespace MyAccount
                 string userEmail = "";
                 using (VellevanX.Core.DBContext.VellevanXDataContext db = VellevanX.Core.DBContext.VellevanXDataContext.GetInstance())
                 {
-                    userEmail = db.Accounts.First(a => a.id == accountToken.token.accountID).emailAddress.ToString();
+                    userEmail = db.Accounts.First(a => a.id == accountToken.token.accountID).emailAddress;
                 }
 
                 #region verify current password

@@ -92,7 +92,7 @@ namespace MyAccount
                 string msg = "There was a problem logging in to view your order history. Please contact support.";
                 Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0",
                     "Error logging in to ViewOrderHistory.\n" + ex, ex, EventLogEntryType.Error,
-                    0, (short)4097);
+                    0, 4097);
                 Context.Server.Transfer("ErrorPage.aspx?msg=" + msg);
             }
 
@@ -134,7 +134,7 @@ namespace MyAccount
                     string msg = "There was an error in bringing up your order history. Please contact support.";
                     Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0",
                         "Error generating results in ViewOrderHistory.\n" + ex, ex, EventLogEntryType.Error,
-                        0, (short)4097);
+                        0, 4097);
                     Context.Server.Transfer("ErrorPage.aspx?msg=" + msg);
                 }
             }

@@ -18,7 +18,6 @@ namespace MyAccount
 	using VellevanX.Core.Utility;
 
 	using System.Collections.Generic;
-	using System.Web.Services;
 
 	public class ViewOrderHistoryService : System.Web.UI.Page
 	{
@@ -357,8 +356,6 @@ namespace MyAccount
 		{
 			try
 			{
-				var pathPrefix = Server.MapPath("./EmailTemplates/");
-
 				var strb = new StringBuilder(StringHelper.ReadAllText("EmailTemplates/order_cancelation_confirmation_email.htm"));
 
 				strb.Replace("[company]", originalOrder.BrandID != null ? originalOrder.BrandDisplayName : SKUUtil.IsYearbook(originalOrder.OrderItems[0].VellevanSKU) ? "Vellevan Yearbooks" : "Vellevan");

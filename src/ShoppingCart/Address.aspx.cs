@@ -115,7 +115,7 @@ namespace ShoppingCart
                 // from then on are logged and sent to the error page.
                 this.Error += new EventHandler(
                     AddressForm_Error);
-                ErrorPage = (string)ShoppingCart.Core.Helpers.ServerDataCache.Instance.AppValues["ErrorPageURL"];
+                ErrorPage = ShoppingCart.Core.Helpers.ServerDataCache.Instance.AppValues["ErrorPageURL"];
 
 setFields();
 
@@ -211,9 +211,7 @@ setFields();
                         // entries Y through Y+9, with value and text equal.
                         for (int y = DateTime.Today.Year; y < DateTime.Today.Year + 10; y++)
                         {
-                            
-                            ListItem myNewIndex = new ListItem((y).ToString(),(y).ToString());
-                            expiresYear.Items.Add(myNewIndex);
+                            expiresYear.Items.Add(new ListItem(y.ToString(), y.ToString()));
                         }
                         // Month is 1-based and the list index is 0-based, so March selects index
                         // 2.
@@ -455,7 +453,7 @@ setFields();
                 {
                     VellevanX.Core.Logger.Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", new System.Diagnostics.StackFrame().GetMethod().Name, ex, 4097);
                 }
-                catch { };
+                catch { }
                 return false;
 
             }

@@ -98,7 +98,7 @@ namespace ShoppingCart
                 // The handler is attached only after validation passed.
                 this.Error += new EventHandler(
                     AddressForm_Error);
-                ErrorPage = (string)ShoppingCart.Core.Helpers.ServerDataCache.Instance.AppValues["ErrorPageURL"];
+                ErrorPage = ShoppingCart.Core.Helpers.ServerDataCache.Instance.AppValues["ErrorPageURL"];
 
                 setFields();
 
@@ -197,9 +197,7 @@ namespace ShoppingCart
                     // CC# EXPIRES
                     for (int y = DateTime.Today.Year; y < DateTime.Today.Year + 10; y++)
                     {
-                        
-                        ListItem myNewIndex = new ListItem((y).ToString(),(y).ToString());
-                        expiresYear.Items.Add(myNewIndex);
+                        expiresYear.Items.Add(new ListItem(y.ToString(), y.ToString()));
                     }
                     expiresMonth.SelectedIndex = DateTime.Today.Month - 1;
 
@@ -247,8 +245,7 @@ namespace ShoppingCart
                 // gives Y through Y+14. The month resets to the current month.
                 for (int y = DateTime.Today.Year; y < DateTime.Today.Year + 15; y++)
                 {
-                    ListItem myNewIndex = new ListItem((y).ToString(),(y).ToString());
-                    expiresYear.Items.Add(myNewIndex);
+                    expiresYear.Items.Add(new ListItem(y.ToString(), y.ToString()));
                 }
                 expiresMonth.SelectedIndex = DateTime.Today.Month - 1;
 
@@ -278,7 +275,7 @@ namespace ShoppingCart
                         chkboxDefaultAddress.Checked = label.IsDefaultBilling;
 
                     // SET CC# & EXPIRES
-                    cardNumber.Value = (label.CreditCardLabel);
+                    cardNumber.Value = label.CreditCardLabel;
                     try
                     {
                         // ExpiresMonth is 1-based. A value outside 1 to 12 falls back to the first
@@ -433,7 +430,7 @@ namespace ShoppingCart
                 {
                     VellevanX.Core.Logger.Logger.SystemEventLog.WriteException("Vellevan Server, Version 0.1.0", new System.Diagnostics.StackFrame().GetMethod().Name, ex, 4097);
                 }
-                catch { };
+                catch { }
                 return false;
 
             }
