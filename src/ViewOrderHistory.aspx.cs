@@ -190,7 +190,7 @@ namespace MyAccount
                     currentStatus = "In Production";
                     return currentStatus;
                 case 4:
-                case 210:
+                case ORDER_STATUS_CANCELLED:
                 case 500:
                     currentStatus = "Cancelled";
                     return currentStatus;

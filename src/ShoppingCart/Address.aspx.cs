@@ -180,9 +180,9 @@ setFields();
                 {
                     // The lookup is made for the signed-in account and the address type of the
                     // current mode.
-                    label.GetAddressByID(accountToken.token.accountID, _labelID, _mode == 0 ? AccountAddress.AddressType.Shipping : AccountAddress.AddressType.Billing);
+                    label.GetAddressByID(accountToken.token.accountID, _labelID, _mode == (int)AddressMethods.Shipping ? AccountAddress.AddressType.Shipping : AccountAddress.AddressType.Billing);
                     // Set the fields
-                    lblSubHeading.InnerHtml = _mode == 0 ? "Edit Shipping Address" : "Edit Billing Address";
+                    lblSubHeading.InnerHtml = _mode == (int)AddressMethods.Shipping ? "Edit Shipping Address" : "Edit Billing Address";
 
                     // Card fields are never shown when editing. Emptying InnerHtml also drops the
                     // inputs from the rendered markup.
@@ -195,7 +195,7 @@ setFields();
                 }
                 else
                 {
-                    if (_mode == 0)
+                    if (_mode == (int)AddressMethods.Shipping)
                     {
                         lblSubHeading.InnerHtml = "Add Shipping Address";
 
@@ -236,7 +236,7 @@ setFields();
 
                         btnBackDiv.Visible = false;
 
-                        if (_mode == 0)//shipping
+                        if (_mode == (int)AddressMethods.Shipping)
                         {
                             lblSubHeading.InnerHtml = "Welcome! Get started by entering a shipping address.";
                             lblSubHeadingMessage.InnerHtml = "<br />Once you've entered a shipping address below, you will proceed to the checkout page where you can customize the shipping options for your order.";
@@ -249,7 +249,7 @@ setFields();
                 labelID.Value = _labelID.ToString();
 
                 // CHECKBOX
-                if (_mode == 0)//shipping
+                if (_mode == (int)AddressMethods.Shipping)
                 {
                     // The caption is set for each mode, but the box stays hidden in both.
                     checkBillingShipping.Text = "Also make this my billing address";
@@ -301,7 +301,7 @@ setFields();
                     Ecom_ShipTo_Postal_City.Text = label.City;
                     Ecom_ShipTo_Postal_PostalCode.Text = label.ZipCode;
                     Ecom_ShipTo_Telecom_Phone_Number.Text = label.Phone;
-                    chkboxDefaultAddress.Checked = _mode == 0 ? label.IsDefaultShipping : label.IsDefaultBilling;
+                    chkboxDefaultAddress.Checked = _mode == (int)AddressMethods.Shipping ? label.IsDefaultShipping : label.IsDefaultBilling;
                     checkBillingShipping.Checked = label.Billing && label.Shipping;
 
                 }
